@@ -1,4 +1,3 @@
-using IntegrationDriver;
 
 // <summary>
 // Defines Calveria' File Path Enumeration.

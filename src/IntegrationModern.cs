@@ -110,7 +110,7 @@ namespace Integration
         // this request; without TLS 1.2 many shop servers refuse the connection.
         System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             var client = new RestClient();
-            client.Authenticator = new RestSharp.HttpBasicAuthenticator(Consumer_Key, Consumer_Secret);
+            client.Authenticator = new RestSharp.Authenticators.HttpBasicAuthenticator(Consumer_Key, Consumer_Secret);
             // The URL is trimmed of trailing and leading slashes and then joined with "//", so the
             // request path always carries a double slash before wp-json.
             var request = new RestRequest(URL.TrimEnd('/').Trim('/') + "//wp-json/wc/v3/orders?after=" + created_at_min + "&before=" + created_at_max + "", Method.GET);

@@ -15,6 +15,8 @@ namespace Integration
         Ok = 0,
 
         [EnumMember]
-        Error = 1
+        Error = 1,
+
+        Success = Ok
     };
 }

@@ -1,4 +1,3 @@
-using IntegrationDriver;
 using Newtonsoft.Json.Linq;
 
 namespace Integration

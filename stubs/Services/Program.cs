@@ -1,0 +1,25 @@
+// Stand-in for the outside services: answers the library's calls on this machine, each family in its own file.
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
+using StandIn;
+
+var builder = WebApplication.CreateBuilder(args);
+builder.Logging.ClearProviders();
+var certificate = X509CertificateLoader.LoadPkcs12FromFile(Environment.GetEnvironmentVariable("STAND_IN_PFX"), "stand-in");
+builder.WebHost.ConfigureKestrel(options =>
+{
+    foreach (var port in new[] { 443, 8201, 65515 })
+        options.Listen(IPAddress.Loopback, port, listen => listen.UseHttps(certificate));
+});
+var app = builder.Build();
+// Addresses such as "https://site//wp-json/..." reach the routes with one slash.
+app.Use((context, next) =>
+{
+    if (context.Request.Path.Value.Contains("//"))
+        context.Request.Path = new PathString(System.Text.RegularExpressions.Regex.Replace(context.Request.Path.Value, "/{2,}", "/"));
+    return next();
+});
+app.UseRouting();
+app.MapGet("/_stand-in/ready", () => "ready");
+WooCommerce.Map(app);
+app.Run();

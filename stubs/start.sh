@@ -1,0 +1,44 @@
+#!/usr/bin/env bash
+# Prepares this machine for the stand-in services and starts them: host names, a local CA and
+# certificate, then the Kestrel program on 127.0.0.1 ports 443, 8201 and 65515. Safe to run again.
+set -euo pipefail
+here=$(cd "$(dirname "$0")" && pwd)
+state="$here/.state"
+mkdir -p "$state"
+
+# 1. Every host the library calls resolves here.
+while read -r host; do
+  [ -n "$host" ] || continue
+  grep -qE "^127\.0\.0\.1[[:space:]]+$host\$" /etc/hosts || echo "127.0.0.1 $host" >> /etc/hosts
+done < "$here/hosts.txt"
+
+# 2. A local CA and one server certificate for every host, made again when the host list changes.
+if ! cmp -s "$here/hosts.txt" "$state/hosts.txt"; then
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Integration stand-in CA" \
+    -keyout "$state/ca.key" -out "$state/ca.crt" 2>/dev/null
+  { echo "subjectAltName=IP:127.0.0.1,$(sed '/^$/d; s/^/DNS:/' "$here/hosts.txt" | paste -sd, -)"
+    echo "extendedKeyUsage=serverAuth"; } > "$state/san.ext"
+  openssl req -newkey rsa:2048 -nodes -subj "/CN=stand-in.example" \
+    -keyout "$state/server.key" -out "$state/server.csr" 2>/dev/null
+  openssl x509 -req -in "$state/server.csr" -CA "$state/ca.crt" -CAkey "$state/ca.key" -CAcreateserial \
+    -days 3650 -extfile "$state/san.ext" -out "$state/server.crt" 2>/dev/null
+  openssl pkcs12 -export -in "$state/server.crt" -inkey "$state/server.key" -passout pass:stand-in \
+    -out "$state/server.pfx"
+  cp "$here/hosts.txt" "$state/hosts.txt"
+fi
+if ! cmp -s "$state/ca.crt" /usr/local/share/ca-certificates/integration-stand-in.crt; then
+  cp "$state/ca.crt" /usr/local/share/ca-certificates/integration-stand-in.crt
+  update-ca-certificates --fresh > /dev/null 2>&1
+fi
+
+# 3. Build and (re)start the stand-in, then wait until it answers.
+dotnet build "$here/Services" -nologo -v q
+if [ -f "$state/pid" ]; then kill "$(cat "$state/pid")" 2>/dev/null || true; sleep 1; fi
+STAND_IN_PFX="$state/server.pfx" STAND_IN_STATE="$state" nohup dotnet "$here/Services/bin/Debug/net10.0/Services.dll" \
+  > "$state/services.log" 2>&1 &
+echo $! > "$state/pid"
+for _ in $(seq 1 60); do
+  curl -sf --cacert "$state/ca.crt" https://stand-in.example/_stand-in/ready > /dev/null && { echo "stand-in ready"; exit 0; }
+  sleep 1
+done
+echo "stand-in did not start:"; cat "$state/services.log"; exit 1
