@@ -33,7 +33,9 @@ fi
 
 # 3. Build and (re)start the stand-in, then wait until it answers.
 dotnet build "$here/Services" -nologo -v q
-if [ -f "$state/pid" ]; then kill "$(cat "$state/pid")" 2>/dev/null || true; sleep 1; fi
+if [ -f "$state/pid" ]; then kill "$(cat "$state/pid")" 2>/dev/null || true; fi
+# A stand-in started from another checkout holds the ports too.
+pkill -f "Services/bin/Debug/net10.0/Services.dll" 2>/dev/null && sleep 1 || true
 STAND_IN_PFX="$state/server.pfx" STAND_IN_STATE="$state" nohup dotnet "$here/Services/bin/Debug/net10.0/Services.dll" \
   > "$state/services.log" 2>&1 &
 echo $! > "$state/pid"
