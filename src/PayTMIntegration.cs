@@ -144,7 +144,7 @@ namespace Integration
             var json_obj = IntegrationConvert.JsonToDynamicObject(load_data);
             // Only the "body" part of the reply is mapped onto the class, and "head" is ignored. A
             // reply without a body, or one that cannot be mapped, leaves resp_class null.
-            create_link_response resp_class = IntegrationConvert.JsonToClass(typeof(IntegrationConvert), typeof(create_link_response), IntegrationConvert.ToString(json_obj.body)) as create_link_response;
+            create_link_response resp_class = IntegrationConvert.JsonToClass(typeof(create_link_response), IntegrationConvert.ToString(json_obj.body)) as create_link_response;
             if (resp_class == null)
             {
                 ABLogger.LogException(MethodInfo.GetCurrentMethod(), null, "PayTM Generate Link Failure : " + load_data, "");
@@ -300,7 +300,7 @@ namespace Integration
             var json_obj = IntegrationConvert.JsonToDynamicObject(load_data);
             // As with links, only the reply's "body" is mapped. Both a failed mapping and a
             // missing resultInfo are handled just below.
-            create_qrcode_response resp_class = IntegrationConvert.JsonToClass(typeof(IntegrationConvert), typeof(create_qrcode_response), IntegrationConvert.ToString(json_obj.body)) as create_qrcode_response;
+            create_qrcode_response resp_class = IntegrationConvert.JsonToClass(typeof(create_qrcode_response), IntegrationConvert.ToString(json_obj.body)) as create_qrcode_response;
             if (resp_class == null || resp_class.resultInfo == null)
             {
                 ABLogger.LogException(MethodInfo.GetCurrentMethod(), null, "PayTM Generate QR Failure : " + load_data, "");

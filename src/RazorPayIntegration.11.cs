@@ -1,10 +1,3 @@
-using API;
-using API.DB;
-using API.Payout;
-using API.Settlement;
-using API.Validate;
-using Extensions;
-using Jose;
 using Newtonsoft.Json;
 using RestSharp;
 using RestSharp.Authenticators;

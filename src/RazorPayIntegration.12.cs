@@ -65,7 +65,7 @@ namespace Integration
                 return new IntegrationRetObject(IntegrationReturnCode.Error, "Error: Status: " + Response.status);
             }
 
-            return new IntegrationRetObject(IntegrationReturnCode.Success, Response.id);
+            return new IntegrationRetObject(IntegrationReturnCode.Success, IntegrationConvert.ToString(Response.id));
         }
     }
 }

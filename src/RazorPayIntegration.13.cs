@@ -83,7 +83,7 @@ namespace Integration
                 }
                 else
                 {
-                    IntegrationRetObject io = new IntegrationRetObject(IntegrationReturnCode.Success, json_ret.id);
+                    IntegrationRetObject io = new IntegrationRetObject(IntegrationReturnCode.Success, IntegrationConvert.ToString(json_ret.id));
                     return io;
                 }
             }

@@ -73,7 +73,7 @@ namespace Integration
                 ABLogger.LogException(MethodBase.GetCurrentMethod(), null, "Razorpay Payout Failure Status: " + ret.status, "");
                 return new IntegrationRetObject(IntegrationReturnCode.Error, "Error: Status: " + ret.status);
             }
-            return new IntegrationRetObject(IntegrationReturnCode.Ok, ret.id);
+            return new IntegrationRetObject(IntegrationReturnCode.Ok, IntegrationConvert.ToString(ret.id));
         }
     }
 }

@@ -9,13 +9,11 @@ using System.Web;
 
 using Integration;
 
-using Jose;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using RestSharp;
-using RestSharp.Validation;
 
 namespace Integration
 {

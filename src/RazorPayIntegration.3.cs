@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
+using RestSharp.Authenticators;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,8 +11,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Web;
-using Jose;
-using Paytm;
 using System.Collections.Specialized;
 
 namespace Integration
@@ -178,14 +177,17 @@ namespace Integration
                 if (urltype != url_type.FetchTermCondition )
                 {
                     httpRequest.Headers.Add(HttpRequestHeader.Authorization, "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(appKeyValue)));
-                    httpRequest.ContentLength = dataString.Length;
                 }
 
-                if (urltype != url_type.FetchTermCondition )
+                // A GET carries no body: its values are in the address.
+                if (httpRequest.Method == "POST")
+                {
+                    httpRequest.ContentLength = dataString.Length;
                     using (var streamWriter = new StreamWriter(httpRequest.GetRequestStream()))
                     {
                         streamWriter.Write(dataString);
                     }
+                }
 
                 responseString = string.Empty;
                 using (var streamReader = new StreamReader(httpRequest.GetResponse().GetResponseStream()))

@@ -37,12 +37,12 @@ namespace Integration
             {
                 ABLogger.LogException(MethodInfo.GetCurrentMethod(), null, "Razorpay Add Product Failure : " + result, "");
                 if (result_obj.description != null)
-                    return new IntegrationRetObject(IntegrationReturnCode.Error, IntegrationConvert.IntegrationToString(result_obj.description));
+                    return new IntegrationRetObject(IntegrationReturnCode.Error, IntegrationConvert.ToString(result_obj.description));
                 else
                     return new IntegrationRetObject(IntegrationReturnCode.Error, result);
             }
             // Only reached when the reply carries an id.
-            return new IntegrationRetObject(IntegrationReturnCode.Success, IntegrationConvert.IntegrationToString(result_obj.id));
+            return new IntegrationRetObject(IntegrationReturnCode.Success, IntegrationConvert.ToString(result_obj.id));
         }
 	}
 }

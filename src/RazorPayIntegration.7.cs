@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using Integration.Properties;
 using Newtonsoft.Json.Linq;
 using RestSharp;
 

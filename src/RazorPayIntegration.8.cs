@@ -18,9 +18,9 @@ namespace Integration
 			pRequest.file =  info.file;
 			pRequest.document_type = info.sub_type;
 			string preqString  = pRequest.ToString(Newtonsoft.Json.Formatting.None);
-			// A document_type of 0 goes to the ActivateUpload endpoint; every other value goes to
-			// ActivateDocUpload.
-			string jsonResp = postData(info.document_type == 0 ? url_type.ActivateUpload : url_type.ActivateDocUpload, preqString,
+			// A document_type of 0 goes to the account's documents endpoint; every other value goes
+			// to the stakeholder's.
+			string jsonResp = postData(info.document_type == 0 ? url_type.UploadDocumentAccount : url_type.UploadDocumentStakeholder, preqString,
 				account_id, stakeholder_id, "", "");
 			if(string.IsNullOrWhiteSpace(jsonResp))
 				return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank Response from Razorpay Upload Document");

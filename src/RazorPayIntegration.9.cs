@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Paytm;
 using RestSharp;
 using System.Data.SqlClient;
 using System.Linq;

@@ -32,9 +32,9 @@ namespace Integration
 				case url_type.AddProduct:
 					return "https://api.razorpay.com/v2/accounts/" + account_id + "/products";
 				case url_type.UploadDocumentAccount:
-					return "https://api.razorpay.com/v2/accounts/accounts/" + account_id + "/documents";
+					return "https://api.razorpay.com/v2/accounts/" + account_id + "/documents";
 				case url_type.UploadDocumentStakeholder:
-					return "https://api.razorpay.com/v2/accounts/accounts/" + account_id + "/stakeholders/" + stakeholder_id + "/documents";
+					return "https://api.razorpay.com/v2/accounts/" + account_id + "/stakeholders/" + stakeholder_id + "/documents";
 				case url_type.FetchTermCondition:
 					return "https://api.razorpay.com/v2/accounts/" + account_id + "/tnc";
 				case url_type.AcceptTermCondition:

@@ -14,7 +14,7 @@ done < "$here/hosts.txt"
 
 # 2. A local CA and one server certificate for every host, made again when the host list changes.
 if ! cmp -s "$here/hosts.txt" "$state/hosts.txt"; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Integration stand-in CA" \
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Integration stand-in CA $(date +%s%N)" \
     -keyout "$state/ca.key" -out "$state/ca.crt" 2>/dev/null
   { echo "subjectAltName=IP:127.0.0.1,$(sed '/^$/d; s/^/DNS:/' "$here/hosts.txt" | paste -sd, -)"
     echo "extendedKeyUsage=serverAuth"; } > "$state/san.ext"

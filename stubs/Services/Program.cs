@@ -22,4 +22,5 @@ app.Use((context, next) =>
 app.UseRouting();
 app.MapGet("/_stand-in/ready", () => "ready");
 WooCommerce.Map(app);
+RazorPay.Map(app);
 app.Run();
