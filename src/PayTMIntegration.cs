@@ -310,7 +310,7 @@ namespace Integration
             if (resp_class.resultInfo.resultMsg != "SUCCESS")
             {
                 ABLogger.LogException(MethodInfo.GetCurrentMethod(), null, "PayTM Generate QR Failure : " + load_data, "");
-                return new IntegrationRetObject(IntegrationReturnCode.Error, "Error: " + resp_class.resultInfo.resultMessage);
+                return new IntegrationRetObject(IntegrationReturnCode.Error, "Error: " + resp_class.resultInfo.resultMsg);
             }
             return new IntegrationRetObject(IntegrationReturnCode.Ok, IntegrationConvert.ClassToJson(resp_class));
         }

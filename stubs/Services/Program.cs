@@ -23,4 +23,5 @@ app.UseRouting();
 app.MapGet("/_stand-in/ready", () => "ready");
 WooCommerce.Map(app);
 RazorPay.Map(app);
+PayTM.Map(app);
 app.Run();
