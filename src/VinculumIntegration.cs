@@ -17,10 +17,6 @@ using System.Net.Http;
 using RestSharp;
 using System.Threading;
 using System.Security.Cryptography;
-using MarketplaceWebService;
-using MarketplaceWebService.Model;
-using MarketplaceWebService.Mock;
-using MWSOrders = MarketplaceWebServiceOrders.Model;
 
 namespace Integration
 {
@@ -436,7 +432,7 @@ namespace Integration
                 }
                 else if (IntegrationConvert.ToInt32(ret.responseCode) != 0)
                 {
-                    return new IntegrationRetObject(IntegrationReturnCode.Error, ret.responseMessage);
+                    return new IntegrationRetObject(IntegrationReturnCode.Error, IntegrationConvert.ToString(ret.responseMessage));
                 }
                 else
                 {

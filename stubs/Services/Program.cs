@@ -24,4 +24,6 @@ app.MapGet("/_stand-in/ready", () => "ready");
 WooCommerce.Map(app);
 RazorPay.Map(app);
 PayTM.Map(app);
+Shopify.Map(app);
+Vinculum.Map(app);
 app.Run();

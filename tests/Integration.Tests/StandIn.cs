@@ -17,5 +17,10 @@ namespace Integration.Tests
             response.EnsureSuccessStatusCode();
             return body;
         }
+
+        public static string Get(string path)
+        {
+            return Client.GetStringAsync("https://stand-in.example/_stand-in/" + path).Result;
+        }
     }
 }
