@@ -5,6 +5,7 @@ using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net;
+using System.Linq;
 
 namespace Integration
 {
@@ -132,6 +133,9 @@ namespace Integration
 				// 1.2 by default, so it is set before the request is created. This setting is
 				// process-wide and affects every other WebRequest in the application.
 				System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
+				// A GET carries its values in the query string.
+				if (urltype == url_type.GetBalance || urltype == url_type.GetBeneficieryID)
+					URL += "?" + string.Join("&", JObject.Parse(dataString).Properties().Select(p => p.Name + "=" + Uri.EscapeDataString(IntegrationConvert.ToString(p.Value))));
 				System.Net.WebRequest tRequest = System.Net.WebRequest.Create(URL);
 				// WebRequest.Timeout is in milliseconds, so 12000000 allows 12000 seconds, which
 				// is 200 minutes, before the request gives up.
@@ -144,7 +148,7 @@ namespace Integration
 					tRequest.Method = "POST";
 					tRequest.Headers.Add("X-Cf-Signature", "");
 					tRequest.Headers.Add("X-Client-Secret", setup.client_secret);
-					tRequest.Headers.Add("X-Client-Id ", setup.client_id);
+					tRequest.Headers.Add("X-Client-Id", setup.client_id);
 
 				}
 				else
@@ -161,15 +165,15 @@ namespace Integration
 				}
 
 
-				// ContentLength counts characters, so it matches the bytes written only while the
-				// body stays single-byte text.
-				tRequest.ContentLength = dataString.Length;
-
-				// Even the GET calls write a body, so the request stream is opened for every
-				// url_type.
-				using (var writer = new StreamWriter(tRequest.GetRequestStream()))
+				// Only the POST calls write a body. ContentLength counts characters, so it matches
+				// the bytes written only while the body stays single-byte text.
+				if (tRequest.Method == "POST")
 				{
-					writer.Write(dataString);
+					tRequest.ContentLength = dataString.Length;
+					using (var writer = new StreamWriter(tRequest.GetRequestStream()))
+					{
+						writer.Write(dataString);
+					}
 				}
 
 				Ret = string.Empty;
@@ -223,7 +227,9 @@ namespace Integration
 			    ABLogger.LogException (System.Reflection.MethodBase.GetCurrentMethod(), null, "Cash Free Get Token Failure : "+replyString, "");
 				return new IntegrationRetObject(IntegrationReturnCode.Error, "Error: "+reply.message);
 			}
-			return new IntegrationRetObject (IntegrationReturnCode.Ok, "");
+			IntegrationRetObject tokenObject = new IntegrationRetObject (IntegrationReturnCode.Ok, "");
+			tokenObject.JsonDataTable = "Bearer " + IntegrationConvert.ToString(reply.data.token);
+			return tokenObject;
 
 		}
 		/// <summary>
