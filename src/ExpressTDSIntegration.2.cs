@@ -1,15 +1,11 @@
-using ValmeMex.ApplicationLogic.App.BusinessComponents;
-using AssemblyCSharp.Integration;
 using System.Dynamic;
 using System.Net.Http;
 using System.Reflection;
 using System.Xml;
 using System.Xml.Serialization;
-using AssemblyCSharp;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
-using static AssemblyCSharp.Integration.AmazonIntegration;
 using System.Net.Http.Headers;
 using System.Web;
 using System.Security.Cryptography.X509Certificates;

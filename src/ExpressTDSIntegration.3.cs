@@ -5,7 +5,6 @@ using RestSharp;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
-using static Integration.Enums;
 
 namespace Integration
 {
@@ -38,7 +37,7 @@ namespace Integration
             string ret = postData(url_type.Signup, data, "");
             if (string.IsNullOrWhiteSpace(ret))
             {
-                return new IntegrationRetObject(Enums.IntegrationReturnCode.Error, "Blank Response from ExpressTDS Signup");
+                return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank Response from ExpressTDS Signup");
             }
             var res = IntegrationConvert.JsonToDynamicObject(ret);
 
@@ -51,9 +50,9 @@ namespace Integration
             if (res.status != 1)
             {
                 ABLogger.LogException(MethodBase.GetCurrentMethod(), null, "Express TDS Signup Failure : " + ret, "ExpressTDS");
-                return new IntegrationRetObject(Enums.IntegrationReturnCode.Error, "Error: " + res.errors);
+                return new IntegrationRetObject(IntegrationReturnCode.Error, "Error: " + res.errors);
             }
-            IntegrationRetObject opr = new IntegrationRetObject(Enums.IntegrationReturnCode.Ok, "");
+            IntegrationRetObject opr = new IntegrationRetObject(IntegrationReturnCode.Ok, "");
             // The token is read from data.token in the reply.
             opr.JsonDataTable = res.data.token;
             return opr;

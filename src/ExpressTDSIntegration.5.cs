@@ -6,8 +6,6 @@ using System.Net.Http;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Runtime.Serialization.Json;
-using static Integration.DeductorMasterIntegration;
-using static Integration.TANMasterIntegration;
 
 namespace Integration
 {

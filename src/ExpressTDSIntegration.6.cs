@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using Utils;
 using System.Xml;
 using System.Runtime.Serialization.Json;
 using Newtonsoft.Json;

@@ -6,7 +6,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using jose;
 using System.Reflection;
 
 namespace Integration

@@ -25,7 +25,6 @@ using Newtonsoft.Json.Linq;
 
 using RestSharp;
 
-using Velvomex;
 
 namespace Integration
 {

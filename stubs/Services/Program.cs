@@ -31,4 +31,5 @@ Currency.Map(app);
 Google.Map(app);
 Meltano.Map(app);
 WhatsApp.Map(app);
+Express.Map(app);
 app.Run();
