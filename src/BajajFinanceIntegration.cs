@@ -348,16 +348,11 @@ namespace Integration
             // thread indefinitely; the two public calls set the same value.
             client.Timeout = -1;
             var request = new RestRequest(Method.POST);
-            // The boundary changes on every call because it comes from the clock's ticks; for
-            // example ticks 0x8D9 give "---------------------------8d9".
-            request.AddHeader("Content-Type", "multipart/form-data; boundary=" + CreateFormDataBoundary());
-            // A fixed Content-Length is sent whatever the real body length is, because RestSharp
-            // builds the body from the parameters below.
-            request.AddHeader("Content-Length", "614");
             request.AddHeader("Host", "login.microsoftonline.com");
 
-            // With POST, RestSharp sends these as form fields; the resource value selects the
-            // audience the issued token is valid for.
+            // With POST, RestSharp sends these as url-encoded form fields, with their own
+            // Content-Type and length; the resource value selects the audience the issued token is
+            // valid for.
             request.AddParameter("grant_type", "client_credentials");
             request.AddParameter("client_id", setup.client_id);
             request.AddParameter("client_secret", setup.client_secret);
@@ -393,16 +388,6 @@ namespace Integration
             retval.JsonDataTable = authToken;
 
             return retval;
-        }
-
-        /// <summary>
-        /// Builds the same dash-prefixed boundary format that browsers use, made unique by the
-        /// current time.
-        /// </summary>
-        private static string CreateFormDataBoundary()
-        {
-            var formDataBoundary = "---------------------------" + DateTime.Now.Ticks.ToString("x");
-            return formDataBoundary;
         }
 
         #endregion

@@ -6,8 +6,6 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using iTextSharp.text;
-using iTextSharp.text.pdf;
 using Newtonsoft.Json;
 
 namespace Integration
@@ -106,7 +104,7 @@ namespace Integration
 				}
 
 			} 
-			catch (HttpListenerException lex) 
+			catch (WebException lex) 
 			{
 				// Insert Log
 				ABLogger.LogException(System.Reflection.MethodBase.GetCurrentMethod(), null, "Corvane : Exception: " + url + " " + lex.Message + ", Ex.Data: " + lex.Data.ToString(), "TP_INVOICE_");
@@ -332,7 +330,7 @@ namespace Integration
 			string info_response = IDFCFinanceIntegration.postData(dataStributedRequestInfo, setup, "PartnerDealer");
 			
 			// postData returns an empty string both when the reply body is empty and when an
-			// HttpListenerException was caught, so both cases end up as "Blank Response".
+			// WebException was caught, so both cases end up as "Blank Response".
 			if (info_response == "")
 				return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank Response");
 

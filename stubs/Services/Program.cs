@@ -32,4 +32,5 @@ Google.Map(app);
 Meltano.Map(app);
 WhatsApp.Map(app);
 Express.Map(app);
+Lenders.Map(app);
 app.Run();
