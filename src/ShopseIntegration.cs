@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Configuration;
 using System.Runtime.Serialization;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Engines;
@@ -80,12 +81,12 @@ namespace Integration
             dynamic dresp = IntegrationConvert.JsonToDynamicObject(data);
             if (dresp == null) return new IntegrationRetObject(IntegrationReturnCode.Error, "Unable to cast in dynamic object");
             String encryptedResponse = IntegrationConvert.ToString(dresp.encryptedResponse);
-            String secret_key = "STAGING_SECRET_KEY_PLACEHOLDER";
-            String username = "STAGING_IV_PLACEHOLDER";
+            String secret_key = ConfigurationManager.AppSettings["STAGING_SECRET_KEY"];
+            String username = ConfigurationManager.AppSettings["STAGING_IV"];
             if (setup.is_production)
             {
-                secret_key = "PRODUCTION_SECRET_KEY_PLACEHOLDER";
-                username = "PRODUCTION_IV_PLACEHOLDER";
+                secret_key = ConfigurationManager.AppSettings["PRODUCTION_SECRET_KEY"];
+                username = ConfigurationManager.AppSettings["PRODUCTION_IV"];
             }
             String obj = DecryptWithNet(encryptedResponse, secret_key, username);
             if (String.IsNullOrWhiteSpace(obj)) return new IntegrationRetObject(IntegrationReturnCode.Error, "Error in decryption");

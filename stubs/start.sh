@@ -31,7 +31,19 @@ if ! cmp -s "$state/ca.crt" /usr/local/share/ca-certificates/integration-stand-i
   update-ca-certificates --fresh > /dev/null 2>&1
 fi
 
-# 3. Build and (re)start the stand-in, then wait until it answers.
+# 3. Test keys the protocols need, made here and never committed.
+if [ ! -f "$state/shopse.config" ]; then
+  openssl rand -base64 32 > "$state/shopse.key"
+  openssl rand -hex 6 > "$state/shopse.iv"
+  { echo "<appSettings>"
+    for env in STAGING PRODUCTION; do
+      echo "  <add key=\"${env}_SECRET_KEY\" value=\"$(cat "$state/shopse.key")\" />"
+      echo "  <add key=\"${env}_IV\" value=\"$(cat "$state/shopse.iv")\" />"
+    done
+    echo "</appSettings>"; } > "$state/shopse.config"
+fi
+
+# 4. Build and (re)start the stand-in, then wait until it answers.
 dotnet build "$here/Services" -nologo -v q
 if [ -f "$state/pid" ]; then kill "$(cat "$state/pid")" 2>/dev/null || true; fi
 # A stand-in started from another checkout holds the ports too.

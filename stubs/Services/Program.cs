@@ -33,4 +33,7 @@ Meltano.Map(app);
 WhatsApp.Map(app);
 Express.Map(app);
 Lenders.Map(app);
+Shopse.Map(app);
+PineLabs.Map(app);
+OneAssist.Map(app);
 app.Run();
