@@ -32,15 +32,16 @@ if ! cmp -s "$state/ca.crt" /usr/local/share/ca-certificates/integration-stand-i
 fi
 
 # 3. Test keys the protocols need, made here and never committed.
-if [ ! -f "$state/shopse.config" ]; then
+# The Shopse merchant key and IV go into the App.config that the tests and the example are built with.
+if [ ! -f "$state/App.config" ]; then
   openssl rand -base64 32 > "$state/shopse.key"
   openssl rand -hex 6 > "$state/shopse.iv"
-  { echo "<appSettings>"
+  { echo "<configuration>"; echo "  <appSettings>"
     for env in STAGING PRODUCTION; do
-      echo "  <add key=\"${env}_SECRET_KEY\" value=\"$(cat "$state/shopse.key")\" />"
-      echo "  <add key=\"${env}_IV\" value=\"$(cat "$state/shopse.iv")\" />"
+      echo "    <add key=\"${env}_SECRET_KEY\" value=\"$(cat "$state/shopse.key")\" />"
+      echo "    <add key=\"${env}_IV\" value=\"$(cat "$state/shopse.iv")\" />"
     done
-    echo "</appSettings>"; } > "$state/shopse.config"
+    echo "  </appSettings>"; echo "</configuration>"; } > "$state/App.config"
 fi
 
 # 4. Build and (re)start the stand-in, then wait until it answers.

@@ -14,7 +14,7 @@ namespace Integration.Tests
             var setup = new ShopseIntegration.IntegrationSetup { client_secret_key = "c2hvcHNlLXNlY3JldA==", x_api_key = "x-key-1" };
 
             var pending = ShopseIntegration.GetOrderRequest(setup, order);
-            Assert.Equal(IntegrationReturnCode.Ok, pending.ReturnCode);
+            Assert.True(pending.ReturnCode == IntegrationReturnCode.Ok, pending.Message);
             var first = (ShopseIntegration.RequestResponse)IntegrationConvert.JsonToClass(typeof(ShopseIntegration.RequestResponse), pending.JsonDataTable);
             Assert.Equal("PENDING", first.status);
             Assert.Equal("Neha", first.consumer.consumerName);
