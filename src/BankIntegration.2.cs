@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
-using SaveFile;
 
 namespace Integration
 {

@@ -124,6 +124,19 @@ namespace Integration
             /// </summary>
             private static string BaseURL = "https://apihub.yonobussiness.sbi/apisandbox/apis/";
 
+            private static string GetURL(urltype ApiName)
+            {
+                switch (ApiName)
+                {
+                    case urltype.Payment:
+                        return BaseURL + "payments/fundsTransfer";
+                    case urltype.OTP:
+                        return BaseURL + "payments/otp";
+                    default:
+                        return "";
+                }
+            }
+
 
             /// <summary>
             /// Posts an already serialized JSON string and reports success only when the reply

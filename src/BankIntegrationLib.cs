@@ -32,6 +32,30 @@ namespace Integration
             public string iv = "";
         }
 
+        /// <summary>
+        /// The acknowledgement returned to the bank's deposit callback.
+        /// </summary>
+        [DataContract]
+        public class Deposite_Callback_output_main
+        {
+            [DataMember(IsRequired = false)]
+            public string requestId = "";
+            [DataMember(IsRequired = false)]
+            public string service = "";
+            [DataMember(IsRequired = false)]
+            public string encryptedKey = "";
+            [DataMember(IsRequired = false)]
+            public string encryptedData = "";
+            [DataMember(IsRequired = false)]
+            public string iv = "";
+            [DataMember(IsRequired = false)]
+            public string oaepHashingAlgorithm = "";
+            [DataMember(IsRequired = false)]
+            public string clientInfo = "";
+            [DataMember(IsRequired = false)]
+            public string optionalParam = "";
+        }
+
         #region ICICI
 
         [DataContract]

@@ -4,7 +4,6 @@ using System.Security.Cryptography;
 using System.Web;
 
 using RestSharp;
-using Jose;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -44,6 +44,26 @@ if [ ! -f "$state/App.config" ]; then
     echo "  </appSettings>"; echo "</configuration>"; } > "$state/App.config"
 fi
 
+# The library's side of the bank keys goes into Configuration/, which the tests and the example copy
+# into the Configuration folder beside them; the banks' side stays here for the stand-in.
+config="$state/Configuration"
+mkdir -p "$config"
+p12() { openssl pkcs12 -export -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 "$@"; }
+if [ ! -f "$config/ICICIDeCrypt.pfx" ]; then
+  # ICICI: the bank's key pair (its certificate under both aggregators' names), and one client key
+  # pair for each aggregator, in the .pfx files with the passwords the code names.
+  openssl req -x509 -newkey rsa:4096 -nodes -days 3650 -subj "/CN=ICICI stand-in" \
+    -keyout "$state/icici-bank.key" -out "$state/icici-bank.crt" 2>/dev/null
+  cp "$state/icici-bank.crt" "$config/ICICIEncryptProd.txt"
+  cp "$state/icici-bank.crt" "$config/EncryptNew.txt"
+  for n in 1 2; do
+    openssl req -x509 -newkey rsa:4096 -nodes -days 3650 -subj "/CN=ICICI client $n" \
+      -keyout "$state/icici-client-$n.key" -out "$state/icici-client-$n.crt" 2>/dev/null
+  done
+  p12 -in "$state/icici-client-1.crt" -inkey "$state/icici-client-1.key" -passout 'pass:<CERTIFICATE_PASSWORD_1>' -out "$config/Decrypt.pfx"
+  p12 -in "$state/icici-client-2.crt" -inkey "$state/icici-client-2.key" -passout 'pass:<CERTIFICATE_PASSWORD_2>' -out "$config/ICICIDeCrypt.pfx"
+fi
+
 # 4. Build and (re)start the stand-in, then wait until it answers.
 dotnet build "$here/Services" -nologo -v q
 if [ -f "$state/pid" ]; then kill "$(cat "$state/pid")" 2>/dev/null || true; fi

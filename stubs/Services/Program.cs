@@ -36,4 +36,5 @@ Lenders.Map(app);
 Shopse.Map(app);
 PineLabs.Map(app);
 OneAssist.Map(app);
+Banks.Map(app);
 app.Run();
