@@ -368,7 +368,7 @@ namespace Integration
 
             #region Get the Encrypted part and Decrypt it
             dynamic obj = IntegrationConvert.JsonToDynamicObject(ReceivedResult);
-            var FinalResult = cryptoClass.DecryptText((string)obj.GetStatusRequestBodyEncrypted, setup.EncryptionKey);
+            var FinalResult = cryptoClass.DecryptText((string)obj.GetStatusResponseBodyEncrypted, setup.EncryptionKey);
             #endregion
 
             IntegrationRetObject result = new IntegrationRetObject(IntegrationReturnCode.Ok, "");

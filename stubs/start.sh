@@ -63,6 +63,31 @@ if [ ! -f "$config/ICICIDeCrypt.pfx" ]; then
   p12 -in "$state/icici-client-1.crt" -inkey "$state/icici-client-1.key" -passout 'pass:<CERTIFICATE_PASSWORD_1>' -out "$config/Decrypt.pfx"
   p12 -in "$state/icici-client-2.crt" -inkey "$state/icici-client-2.key" -passout 'pass:<CERTIFICATE_PASSWORD_2>' -out "$config/ICICIDeCrypt.pfx"
 fi
+if [ ! -f "$config/Extreme_private_prod.asc" ]; then
+  # HSBC: OpenPGP key pairs for the client (its secret key under the fixed name the replies are read
+  # with, and the passphrase the code names) and for the bank.
+  export GNUPGHOME="$state/gnupg"
+  rm -rf "$GNUPGHOME"; mkdir -m 700 "$GNUPGHOME"
+  pass='<PRIVATE_KEY_PASSPHRASE>'
+  for who in client bank; do
+    gpg --batch -q --pinentry-mode loopback --passphrase "$pass" --quick-gen-key "HSBC $who <$who@hsbc.example>" rsa2048 sign,cert never 2>/dev/null
+    fpr=$(gpg --batch --with-colons --list-keys "$who@hsbc.example" | awk -F: '/^fpr/ { print $10; exit }')
+    gpg --batch -q --pinentry-mode loopback --passphrase "$pass" --quick-add-key "$fpr" rsa2048 encr never
+  done
+  gpg --batch --armor --export client@hsbc.example > "$state/hsbc-client-public.asc"
+  gpg --batch --armor --pinentry-mode loopback --passphrase "$pass" --export-secret-keys client@hsbc.example > "$config/Extreme_private_prod.asc"
+  gpg --batch --armor --export bank@hsbc.example > "$config/HSBCPublicKeyPGP.asc"
+  gpg --batch --armor --pinentry-mode loopback --passphrase "$pass" --export-secret-keys bank@hsbc.example > "$state/hsbc-bank-private.asc"
+  gpgconf --kill all 2>/dev/null || true
+  unset GNUPGHOME
+fi
+if [ ! -f "$config/axis-client.p12" ]; then
+  # Axis: the client certificate (password axis-test) and the AES key the client and bank share.
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Axis client" \
+    -keyout "$state/axis-client.key" -out "$state/axis-client.crt" 2>/dev/null
+  p12 -in "$state/axis-client.crt" -inkey "$state/axis-client.key" -passout pass:axis-test -out "$config/axis-client.p12"
+  openssl rand -hex 32 > "$config/axis-encryption-key.txt"
+fi
 
 # 4. Build and (re)start the stand-in, then wait until it answers.
 dotnet build "$here/Services" -nologo -v q

@@ -21,6 +21,7 @@ namespace StandIn
         static readonly ConcurrentDictionary<string, string> Otps = new();
         static readonly ConcurrentDictionary<string, JsonObject> Transfers = new();
         static readonly ConcurrentDictionary<string, JsonObject> Offers = new();
+        static int lastTransfer;
 
         static string State(string name) => Path.Combine(Environment.GetEnvironmentVariable("STAND_IN_STATE"), name);
 
@@ -146,6 +147,7 @@ namespace StandIn
                     var transfer = body.DeepClone().AsObject();
                     transfer["UTRNUMBER"] = ((string)body["TXNTYPE"] == "TPA" ? "ICIC" : "ICICR") + Random.Shared.NextInt64(100000000000, 999999999999);
                     transfer["TXNDATE"] = DateTime.Today.ToString("dd-MM-yyyy");
+                    transfer["SEQ"] = Interlocked.Increment(ref lastTransfer);
                     Transfers[uniqueId] = transfer;
                     return new JsonObject { ["RESPONSE"] = "SUCCESS", ["MESSAGE"] = "Transaction Successful", ["STATUS"] = "SUCCESS", ["UTRNUMBER"] = (string)transfer["UTRNUMBER"], ["UNIQUEID"] = uniqueId };
             }
@@ -162,7 +164,7 @@ namespace StandIn
             {
                 var from = DateTime.ParseExact((string)body["FROMDATE"], "dd-MM-yyyy", null);
                 var to = DateTime.ParseExact((string)body["TODATE"], "dd-MM-yyyy", null);
-                var records = Transfers.Values
+                var records = Transfers.Values.OrderBy(t => (int)t["SEQ"])
                     .Where(t => (string)t["DEBITACC"] == (string)body["ACCOUNTNO"] && DateTime.ParseExact((string)t["TXNDATE"], "dd-MM-yyyy", null) is var d && d >= from && d <= to)
                     .Select(t => (JsonNode)new JsonObject { ["TRANSACTIONID"] = (string)t["UTRNUMBER"], ["TXNDATE"] = (string)t["TXNDATE"], ["VALUEDATE"] = (string)t["TXNDATE"], ["AMOUNT"] = (string)t["AMOUNT"], ["TYPE"] = "DR", ["REMARKS"] = "To " + (string)t["PAYEENAME"] + " " + (string)t["CREDITACC"], ["CHEQUENO"] = "" });
                 plain = new JsonObject { ["RESPONSE"] = "SUCCESS", ["ACCOUNTNO"] = (string)body["ACCOUNTNO"], ["Record"] = new JsonArray(records.ToArray()) };

@@ -1,6 +1,7 @@
 // Stand-in for the outside services: answers the library's calls on this machine, each family in its own file.
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
+using Microsoft.AspNetCore.Server.Kestrel.Https;
 using StandIn;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -9,7 +10,13 @@ var certificate = X509CertificateLoader.LoadPkcs12FromFile(Environment.GetEnviro
 builder.WebHost.ConfigureKestrel(options =>
 {
     foreach (var port in new[] { 443, 8201, 65515 })
-        options.Listen(IPAddress.Loopback, port, listen => listen.UseHttps(certificate));
+        options.Listen(IPAddress.Loopback, port, listen => listen.UseHttps(new HttpsConnectionAdapterOptions
+        {
+            ServerCertificate = certificate,
+            // Axis asks for the client's certificate; the other services do not look at it.
+            ClientCertificateMode = ClientCertificateMode.AllowCertificate,
+            ClientCertificateValidation = (presented, chain, errors) => true
+        }));
 });
 var app = builder.Build();
 // Addresses such as "https://site//wp-json/..." reach the routes with one slash.
@@ -37,4 +44,6 @@ Shopse.Map(app);
 PineLabs.Map(app);
 OneAssist.Map(app);
 Banks.Map(app);
+Hsbc.Map(app);
+Axis.Map(app);
 app.Run();
