@@ -46,4 +46,5 @@ OneAssist.Map(app);
 Banks.Map(app);
 Hsbc.Map(app);
 Axis.Map(app);
+Amazon.Map(app);
 app.Run();
