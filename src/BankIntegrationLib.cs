@@ -33,21 +33,12 @@ namespace Integration
         }
 
         /// <summary>
-        /// The acknowledgement returned to the bank's deposit callback.
+        /// The acknowledgement returned to the bank's deposit callback: the callback's envelope and
+        /// the hashing, client and optional fields.
         /// </summary>
         [DataContract]
-        public class Deposite_Callback_output_main
+        public class Deposite_Callback_output_main : Deposite_Callback_input_main
         {
-            [DataMember(IsRequired = false)]
-            public string requestId = "";
-            [DataMember(IsRequired = false)]
-            public string service = "";
-            [DataMember(IsRequired = false)]
-            public string encryptedKey = "";
-            [DataMember(IsRequired = false)]
-            public string encryptedData = "";
-            [DataMember(IsRequired = false)]
-            public string iv = "";
             [DataMember(IsRequired = false)]
             public string oaepHashingAlgorithm = "";
             [DataMember(IsRequired = false)]
