@@ -32,12 +32,10 @@ namespace StandIn
         static IResult Error(XNamespace ns, int status, string code, string message) =>
             Xml(new XElement(ns + "ErrorResponse", new XElement(ns + "Error", new XElement(ns + "Type", "Sender"), new XElement(ns + "Code", code), new XElement(ns + "Message", message)), new XElement(ns + "RequestID", Guid.NewGuid())), status);
 
-        /// <summary>A JSON object as MWS elements, objects nested and arrays as repeated items.</summary>
+        /// <summary>A JSON object as MWS elements, nested objects as nested elements.</summary>
         static XElement ToXml(XNamespace ns, string name, JsonNode node) => node switch
         {
-            JsonObject o => new XElement(ns + name, o.Select(p => p.Value is JsonArray a
-                ? new XElement(ns + p.Key, a.Select(item => ToXml(ns, p.Key.TrimEnd('s') == p.Key ? "member" : p.Key.TrimEnd('s'), item)))
-                : ToXml(ns, p.Key, p.Value))),
+            JsonObject o => new XElement(ns + name, o.Select(p => ToXml(ns, p.Key, p.Value))),
             null => new XElement(ns + name),
             _ => new XElement(ns + name, node.ToString())
         };

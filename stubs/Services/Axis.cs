@@ -15,8 +15,7 @@ namespace StandIn
         static readonly ConcurrentDictionary<string, JsonObject> Clients = new();
         static readonly ConcurrentDictionary<string, JsonObject> Transfers = new();
 
-        static string State(string name) => Path.Combine(Environment.GetEnvironmentVariable("STAND_IN_STATE"), name);
-        static byte[] AesKey() => Convert.FromHexString(File.ReadAllText(State("Configuration/axis-encryption-key.txt")).Trim());
+        static byte[] AesKey() => Convert.FromHexString(File.ReadAllText(Shared.StatePath("Configuration/axis-encryption-key.txt")).Trim());
 
         static string Decrypt(string text)
         {
@@ -46,7 +45,7 @@ namespace StandIn
         static async Task<(JsonObject body, JsonObject client, IResult refused)> Read(HttpContext context, string request)
         {
             var certificate = await context.Connection.GetClientCertificateAsync();
-            if (certificate == null || certificate.Thumbprint != X509CertificateLoader.LoadCertificateFromFile(State("axis-client.crt")).Thumbprint)
+            if (certificate == null || certificate.Thumbprint != X509CertificateLoader.LoadCertificateFromFile(Shared.StatePath("axis-client.crt")).Thumbprint)
                 return (null, null, Results.Json(new { httpCode = "401", httpMessage = "Unauthorized", moreInformation = "Client certificate required" }, statusCode: 401));
             if (!Clients.TryGetValue(context.Request.Headers["X-IBM-Client-Id"].ToString(), out var client) || context.Request.Headers["X-IBM-Client-Secret"] != (string)client["client_secret"])
                 return (null, null, Results.Json(new { httpCode = "401", httpMessage = "Unauthorized", moreInformation = "Invalid client id or secret" }, statusCode: 401));

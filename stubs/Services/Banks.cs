@@ -23,8 +23,6 @@ namespace StandIn
         static readonly ConcurrentDictionary<string, JsonObject> Offers = new();
         static int lastTransfer;
 
-        static string State(string name) => Path.Combine(Environment.GetEnvironmentVariable("STAND_IN_STATE"), name);
-
         static byte[] Blocks(RSA rsa, bool encrypt, byte[] input)
         {
             int size = rsa.KeySize / 8 - (encrypt ? 11 : 0);
@@ -37,7 +35,7 @@ namespace StandIn
             return output.ToArray();
         }
 
-        static RSA ClientKey(int client) => X509CertificateLoader.LoadCertificateFromFile(State("icici-client-" + client + ".crt")).GetRSAPublicKey();
+        static RSA ClientKey(int client) => X509CertificateLoader.LoadCertificateFromFile(Shared.StatePath("icici-client-" + client + ".crt")).GetRSAPublicKey();
 
         static string EncryptFor(int client, JsonNode reply) => Convert.ToBase64String(Blocks(ClientKey(client), true, Encoding.UTF8.GetBytes(reply.ToJsonString())));
 
@@ -86,7 +84,7 @@ namespace StandIn
                 try
                 {
                     using var bankKey = RSA.Create();
-                    bankKey.ImportFromPem(File.ReadAllText(State("icici-bank.key")));
+                    bankKey.ImportFromPem(File.ReadAllText(Shared.StatePath("icici-bank.key")));
                     body = JsonNode.Parse(Encoding.UTF8.GetString(Blocks(bankKey, false, Convert.FromBase64String(await reader.ReadToEndAsync()))));
                 }
                 catch (Exception e) when (e is FormatException || e is CryptographicException || e is System.Text.Json.JsonException)

@@ -18,7 +18,7 @@ namespace StandIn
         static readonly ConcurrentDictionary<string, JsonObject> Profiles = new();
         static readonly ConcurrentDictionary<string, JsonObject> Payments = new();
 
-        static Stream Key(string name) => PgpUtilities.GetDecoderStream(File.OpenRead(Path.Combine(Environment.GetEnvironmentVariable("STAND_IN_STATE"), name)));
+        static Stream Key(string name) => PgpUtilities.GetDecoderStream(File.OpenRead(Shared.StatePath(name)));
 
         /// <summary>The plain text of a message to the bank, or null when it does not decrypt or the client's signature fails.</summary>
         static string Open(string armoured)

@@ -28,6 +28,9 @@ namespace StandIn
             catch (FormatException) { return null; }
         }
 
+        /// <summary>A file that stubs/start.sh made in the stand-in's state folder.</summary>
+        public static string StatePath(string name) => Path.Combine(Environment.GetEnvironmentVariable("STAND_IN_STATE"), name);
+
         public static string NewId(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 14);
     }
 }

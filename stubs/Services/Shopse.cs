@@ -14,9 +14,8 @@ namespace StandIn
 
         static string Encrypt(string plain)
         {
-            string state = Environment.GetEnvironmentVariable("STAND_IN_STATE");
-            byte[] key = Convert.FromBase64String(File.ReadAllText(Path.Combine(state, "shopse.key")).Trim());
-            byte[] nonce = Encoding.UTF8.GetBytes(File.ReadAllText(Path.Combine(state, "shopse.iv")).Trim());
+            byte[] key = Convert.FromBase64String(File.ReadAllText(Shared.StatePath("shopse.key")).Trim());
+            byte[] nonce = Encoding.UTF8.GetBytes(File.ReadAllText(Shared.StatePath("shopse.iv")).Trim());
             byte[] data = Encoding.UTF8.GetBytes(plain), cipher = new byte[data.Length], tag = new byte[16];
             using (var aes = new AesGcm(key, 16))
                 aes.Encrypt(nonce, data, cipher, tag);
