@@ -140,7 +140,7 @@ namespace Integration
 
                 return responseString;
             }
-            catch (HttpException ex)
+            catch (WebException ex)
             {
                 ABLogger.LogException(MethodInfo.GetCurrentMethod(), null, "Express GST : Exception: " + urltype.ToString() + " " + ex.Message + ", Ex.Data: " + Convert.ToString(ex.Data), "ExpressGST");
                 return "Error: Express GST : Exception: " + urltype.ToString() + " " + ex.Message + ", Ex.Data: " + Convert.ToString(ex.Data);

@@ -30,6 +30,13 @@ namespace Integration
             private static string DecryptionFile = "";
             private static string CertificatePassword = "";
 
+            // Calls that name no aggregator, such as InstaOD's, use the set that setAggregator
+            // gives for none.
+            static ICICI()
+            {
+                setAggregator(null);
+            }
+
             public enum EncryptionMode
             {
                 Other

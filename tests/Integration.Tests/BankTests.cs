@@ -85,15 +85,34 @@ namespace Integration.Tests
             Assert.Equal(0, rows[0].debit_credit);
         }
 
+        /// <summary>
+        /// Instant OD is the first ICICI call of its process: it runs in a new AppDomain, where no
+        /// other test's ICICI call has set the aggregator.
+        /// </summary>
         [Fact]
-        public void InstaOD_Replies()
+        public void InstaOD_Replies_AsTheFirstICICICall()
         {
             StandIn.Post("icici/offers/9000000011", @"{""limit"":500000,""roi"":14.5}");
 
-            var offer = ICICI.InstaOD.OfferFetch(new ICICI.FetchOfferInput { urn = "URN1", mobile_no = "9000000011" });
-            Assert.Equal(500000, (int)IntegrationConvert.JsonToDynamicObject(offer.JsonDataTable).offer.limit);
-            Assert.StartsWith("https://apibankingone.icicibank.com/imsl/", (string)IntegrationConvert.JsonToDynamicObject(ICICI.InstaOD.FetchOfferLink("000401000123").JsonDataTable).link);
-            Assert.Equal("C9", (string)IntegrationConvert.JsonToDynamicObject(ICICI.InstaOD.GuestLogin("guest", "pw", "C9", "CC").JsonDataTable).CustomerId);
+            AppDomain domain = AppDomain.CreateDomain("InstaOD", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(CallInstaOD);
+                Assert.Equal(500000, (int)IntegrationConvert.JsonToDynamicObject((string)domain.GetData("offer")).offer.limit);
+                Assert.StartsWith("https://apibankingone.icicibank.com/imsl/", (string)IntegrationConvert.JsonToDynamicObject((string)domain.GetData("link")).link);
+                Assert.Equal("C9", (string)IntegrationConvert.JsonToDynamicObject((string)domain.GetData("login")).CustomerId);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        static void CallInstaOD()
+        {
+            AppDomain.CurrentDomain.SetData("offer", ICICI.InstaOD.OfferFetch(new ICICI.FetchOfferInput { urn = "URN1", mobile_no = "9000000011" }).JsonDataTable);
+            AppDomain.CurrentDomain.SetData("link", ICICI.InstaOD.FetchOfferLink("000401000123").JsonDataTable);
+            AppDomain.CurrentDomain.SetData("login", ICICI.InstaOD.GuestLogin("guest", "pw", "C9", "CC").JsonDataTable);
         }
 
         [Fact]

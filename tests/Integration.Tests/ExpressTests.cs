@@ -82,6 +82,7 @@ namespace Integration.Tests
             Assert.Equal(IntegrationReturnCode.Ok, login.ReturnCode);
             string token = login.JsonDataTable;
 
+            Assert.Equal(IntegrationReturnCode.Error, ExpressGSTIntegration.Captcha("expired-token").ReturnCode);
             var captcha = ExpressGSTIntegration.Captcha(token);
             Assert.Equal(IntegrationReturnCode.Ok, captcha.ReturnCode);
             string text = StandIn.Get("expressgst/captcha/" + captcha.JsonDataTable);
