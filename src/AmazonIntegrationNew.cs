@@ -22,7 +22,7 @@ namespace Integration
                 case url_type.GetRefreshToken: return "https://api.amazon.com/auth/o2/token";
                 case url_type.MakeReportRequest: return "https://sellingpartnerapi-na.amazon.com/reports/2021-06-30/reports";
                 case url_type.GetReportRequestStatus: return "https://sellingpartnerapi-na.amazon.com/reports/2021-06-30/reports/{reportId}";
-                case url_type.GetReport: return "https://sellingpartnerapi-na.amazon.com/reports/2021-06-30/documents/DOC-{documentId}";
+                case url_type.GetReport: return "https://sellingpartnerapi-na.amazon.com/reports/2021-06-30/documents/{documentId}";
             }
             return "";
         }
@@ -146,7 +146,7 @@ namespace Integration
                 dataObject.dataStartTime = dataStartTime;
 			if (!string.IsNullOrWhiteSpace(dataEndTime))
                 dataObject.dataEndTime = dataEndTime;
-            dataObject.marketplaceIds = "[" + AmazonIntegration.m_MarketPlaceID + "]";
+            dataObject.marketplaceIds = new JArray(AmazonIntegration.m_MarketPlaceID);
             String postDataString = dataObject.ToString(Formatting.None);
             String response = postData(url_type.MakeReportRequest, postDataString);
             if (string.IsNullOrWhiteSpace(response))

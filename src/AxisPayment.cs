@@ -229,15 +229,14 @@ namespace Integration
             // Only the first payment detail is checksummed, so paymentDetails must hold at least
             // one entry or this throws ArgumentOutOfRangeException.
             PaymentTransactionRequest_BodyPayentDetail b = input.TransferPaymentRequestBody.paymentDetails[0];
-            // Null fields concatenate as empty text. Doubles use the current culture's ToString,
-            // so 1500.0 becomes "1500" and 1500.5 becomes "1500.5", or "1500,5" under a
-            // comma-decimal culture.
-            string inputStringChecksum = input.TransferPaymentRequestBody.channelId + input.TransferPaymentRequestBody.corpCode + b.txnPaymode + b.custUniqRef + b.corpAccNum + b.valueDate + b.txnAmount + b.beneLEI;
+            // Null fields concatenate as empty text. Doubles are written with a dot whatever the
+            // culture, as in the body, so 1500.0 becomes "1500" and 1500.5 becomes "1500.5".
+            string inputStringChecksum = input.TransferPaymentRequestBody.channelId + input.TransferPaymentRequestBody.corpCode + b.txnPaymode + b.custUniqRef + b.corpAccNum + b.valueDate + IntegrationConvert.ToString(b.txnAmount) + b.beneLEI;
             inputStringChecksum += b.beneName + b.beneCode + b.beneAccNum + b.beneAcType + b.beneAddr1 + b.beneAddr2 + b.beneAddr3;
             inputStringChecksum += b.beneCity + b.beneState + b.benePincode + b.beneIfscCode + b.beneBankName + b.beneEmailAddr1 + b.beneMobileNo;
             // invoiceDetails[0] must exist, so each checksummed payment needs at least one
             // invoice.
-            inputStringChecksum += b.txnType + b.invoiceDetails[0].invoiceAmount + b.invoiceDetails[0].invoiceNumber + b.invoiceDetails[0].invoiceDate;
+            inputStringChecksum += b.txnType + IntegrationConvert.ToString(b.invoiceDetails[0].invoiceAmount) + b.invoiceDetails[0].invoiceNumber + b.invoiceDetails[0].invoiceDate;
             inputStringChecksum = inputStringChecksum + b.invoiceDetails[0].cashDiscount + b.invoiceDetails[0].tax + b.invoiceDetails[0].netAmount + b.senderToReceiverInfo;
             var checksum = adlerChecksum.getHashMD5(inputStringChecksum);
             #endregion
@@ -758,6 +757,9 @@ namespace Integration
                     ABLogger.LogInfo(System.Reflection.MethodInfo.GetCurrentMethod(), "Step 4.2: Before Execute ", "Axis_");                    
                     var response = client.Execute(request);
                     ABLogger.LogInfo(System.Reflection.MethodInfo.GetCurrentMethod(), "Step 4.3: After Execute response " + response.StatusCode.ToString() + " " + response.Content, "Axis_");        
+                    // An error status carries the bank's reason in plain text, not an encrypted body.
+                    if (!response.IsSuccessful)
+                        return "Error: " + (int)response.StatusCode + " " + (response.ErrorMessage ?? response.Content);
                     return response.Content;                    
                 }
                 catch (Exception ex)

@@ -418,7 +418,7 @@ namespace Integration
 
             string ret = response.Content;
             if (string.IsNullOrWhiteSpace(ret))
-                return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank Response from BajajFin : GetDORequest Token: " + authToken);
+                return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank Response from BajajFin : GetDORequest");
 
             // Returns null when the reply does not match the contract. Members marked IsRequired =
             // false can be absent, so numeric fields then stay 0 and strings stay null.
@@ -479,7 +479,7 @@ namespace Integration
             IRestResponse response = client.Execute(request);
             string ret = response.Content;
             if (string.IsNullOrWhiteSpace(ret))
-                return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank Response from BajajFin : UploadInvoice Token: " + authToken);
+                return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank Response from BajajFin : UploadInvoice");
 
             var jsonret = IntegrationConvert.JsonToClass(typeof(FinanceApprovalMain), ret) as FinanceApprovalMain;
             if (jsonret == null)

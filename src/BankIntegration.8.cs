@@ -139,8 +139,8 @@ namespace Integration
 
 
             /// <summary>
-            /// Posts an already serialized JSON string and reports success only when the reply
-            /// holds an access token.
+            /// Posts an already serialized JSON string and reports success only when the reply's
+            /// status is SUCCESS.
             /// </summary>
             private static IntegrationRetObject postData(string dataString, urltype ApiName)
             {
@@ -163,18 +163,17 @@ namespace Integration
                     if (responseData == null)
                         return new IntegrationRetObject(IntegrationReturnCode.Error, "unable to cast in response, Response is " + response.Content);
 
-                    // A reply without access_token counts as failure even if it parsed, and its
-                    // errors member goes into the message.
-                    if (responseData.access_token == null)
+                    // A reply whose status is not SUCCESS counts as failure even if it parsed, and
+                    // its errors member, or else its message, goes into the message.
+                    if (IntegrationConvert.ToString(responseData.status) != "SUCCESS")
                     {
-                        return new IntegrationRetObject(IntegrationReturnCode.Error, "Error: " + responseData.errors);
+                        return new IntegrationRetObject(IntegrationReturnCode.Error, "Error: " + (responseData.errors ?? responseData.message));
                     }
                     else
                     {
                         IntegrationRetObject varReturn = new IntegrationRetObject(IntegrationReturnCode.Ok, "");
-                        // On success the token, not a table, is what callers read from
-                        // JsonDataTable.
-                        varReturn.JsonDataTable = responseData.access_token;
+                        // On success callers read the bank's reply from JsonDataTable.
+                        varReturn.JsonDataTable = response.Content;
                         return varReturn;
                     }
 

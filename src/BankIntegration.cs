@@ -125,7 +125,7 @@ namespace Integration
                             ABLogger.LogInfo(System.Reflection.MethodBase.GetCurrentMethod(),"********ICICI OTP Response " + postData1,"ICIC");
                             return new IntegrationRetObject(IntegrationReturnCode.Error, "Response is null");
                         }
-                        ResponseCode = (string)RetObj.RESPONSE;
+                        ResponseCode = IntegrationConvert.ToString(RetObj.RESPONSE);
                         ResponseMessage = (string)RetObj.MESSAGE;
 
                         #endregion
@@ -136,8 +136,7 @@ namespace Integration
                         return new IntegrationRetObject(IntegrationReturnCode.Error, ex.Message);
                     }
                     // Case-insensitive match, so "SUCCESS" or "success" both count. A missing
-                    // RESPONSE leaves ResponseCode null and ToUpper throws here, outside the try
-                    // block.
+                    // RESPONSE leaves ResponseCode empty, which is an error.
                     if (ResponseCode.ToUpper() == "Success".ToUpper())
                     {
                         ABLogger.LogInfo(System.Reflection.MethodBase.GetCurrentMethod(),"*****ICICI-Int : Transaction OTP : Response Decrypted : " + postData1,"ICIC");

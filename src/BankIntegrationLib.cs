@@ -99,6 +99,10 @@ namespace Integration
                     URL = BaseURL + ApiName;
                 }
                 
+                // Calls that name no aggregator, such as InstaOD's, use the set that setAggregator
+                // gives for none when nothing was set on this thread.
+                if (APIKey == null)
+                    setAggregator(null);
                 string response = string.Empty;
                 System.Net.WebResponse webResponse = null;
                 Stream webStream = null;
@@ -200,8 +204,8 @@ namespace Integration
                     // The response is decrypted with the same mode used to encrypt the request.
                     string ResponseDecrypRes = DecryptUsingCertificate(ResponseStr, ICICI.EncryptionMode.Other);
                     dynamic jsonResp = JsonConvert.DeserializeObject(ResponseDecrypRes);
-                    respCode = jsonResp.Response;
-                    respDesc = jsonResp.Message;
+                    respCode = IntegrationConvert.ToString(jsonResp.Response);
+                    respDesc = IntegrationConvert.ToString(jsonResp.Message);
                 }
                 catch (Exception ex)
                 {

@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net;
 using System.Linq;
+using System.Text;
 
 namespace Integration
 {
@@ -113,7 +114,8 @@ namespace Integration
 			return "";
 		}
 		/// <summary>
-		/// Sends one request and returns the raw response text, or an empty string on any failure.
+		/// Sends one request and returns the raw response text, the error reply of an error status,
+		/// or an empty string on any other failure.
 		/// The setup argument is read only for GetToken.
 		/// </summary>
 		private static string postData(url_type urltype, string dataString, string token, IntegrationSetup setup = null)
@@ -165,11 +167,11 @@ namespace Integration
 				}
 
 
-				// Only the POST calls write a body. ContentLength counts characters, so it matches
-				// the bytes written only while the body stays single-byte text.
+				// Only the POST calls write a body. ContentLength is the UTF-8 byte count that the
+				// writer below writes, so names and addresses outside ASCII fit it.
 				if (tRequest.Method == "POST")
 				{
-					tRequest.ContentLength = dataString.Length;
+					tRequest.ContentLength = Encoding.UTF8.GetByteCount(dataString);
 					using (var writer = new StreamWriter(tRequest.GetRequestStream()))
 					{
 						writer.Write(dataString);
@@ -186,6 +188,12 @@ namespace Integration
 			}
 			catch (System.Exception ex)
 			{
+				ABLogger.LogException(System.Reflection.MethodBase.GetCurrentMethod(), ex, "Cash Free postData: " + URL, "");
+				// An error status still carries the gateway's reply, which the callers read as any other.
+				WebException webException = ex as WebException;
+				if (webException != null && webException.Response != null)
+					using (var sr = new StreamReader(webException.Response.GetResponseStream()))
+						Ret = sr.ReadToEnd();
 			}
 			finally
 			{

@@ -38,7 +38,9 @@ namespace Integration
                     // Reads the error body the service sends with a failing status and logs its
                     // error.message; if that body is absent or has another shape, the inner catch
                     // logs the URL with the key masked.
-                    string responseText = new StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
+                    string responseText;
+                    using (var reader = new StreamReader(ex.Response.GetResponseStream()))
+                        responseText = reader.ReadToEnd();
                     dynamic responseMSG = JsonConvert.DeserializeObject(responseText);
                     result = IntegrationConvert.ToString(responseMSG.error.message);
                     ABLogger.LogException(System.Reflection.MethodBase.GetCurrentMethod(), ex, IntegrationConvert.ToString(responseMSG.error.message), "");

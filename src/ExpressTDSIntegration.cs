@@ -117,15 +117,15 @@ namespace Integration
                         output = sr.ReadToEnd();
                     }
                 }
-                ABLogger.LogInfo(MethodBase.GetCurrentMethod(), "Express TDS Post Data: url " + tempurl + ", dataString: " + dataString + " Response: " + output, "ExpressTDS");
+                ABLogger.LogInfo(MethodBase.GetCurrentMethod(), "Express TDS Post Data: url " + tempurl + " Response: " + output, "ExpressTDS");
                 return output;
 
             }
 
             catch (WebException e)
             {
-                ABLogger.LogException(MethodBase.GetCurrentMethod(), null, "Express TDS Post Data: url " + tempurl + ", dataString: " + dataString + " Exception: " + e.Message, "ExpressTDS");
-                return "Exception: url " + tempurl + ", dataString: " + dataString + " Exception: " + e.Message;
+                ABLogger.LogException(MethodBase.GetCurrentMethod(), null, "Express TDS Post Data: url " + tempurl + " Exception: " + e.Message, "ExpressTDS");
+                return "Exception: url " + tempurl + " Exception: " + e.Message;
             }
         }
 

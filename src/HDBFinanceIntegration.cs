@@ -61,7 +61,7 @@ namespace Integration
         {
             try
             {
-                RestClient client = new RestClient(GetURL(url_type.GetAuthToken, true));
+                RestClient client = new RestClient(GetURL(url_type.GetAuthToken, setup.is_production));
                 client.Timeout = -1;
 
                 RestRequest request = new RestRequest(Method.POST);
@@ -242,7 +242,7 @@ namespace Integration
 
                 string token = tokenRet.JsonDataTable;
 
-                RestClient client = new RestClient(GetURL(url_type.DORequest, true, deal_id, setup.client_identifier));
+                RestClient client = new RestClient(GetURL(url_type.DORequest, setup.is_production, deal_id, setup.client_identifier));
                 client.Timeout = -1;
 
                 RestRequest request = new RestRequest(Method.POST);
@@ -265,7 +265,7 @@ namespace Integration
                 string result = response.Content;
                 if (string.IsNullOrWhiteSpace(result))
                 {
-                    return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank Response from HDBFin : GetDORequest Token: " + token + ", DONNo: " + deal_id);
+                    return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank Response from HDBFin : GetDORequest DONNo: " + deal_id);
                 }
 
                 dynamic dResult = IntegrationConvert.JsonToDynamicObject(result);
@@ -330,8 +330,8 @@ namespace Integration
             ABLogger.LogInfo(MethodBase.GetCurrentMethod(), "Step 4 : UploadInvoicePush path " + path, "HDBFin");
             try
             {
-                RestClient client = new RestClient(GetURL(url_type.UploadInvoicePush, true));
-                //Info: Production URL
+                RestClient client = new RestClient(GetURL(url_type.UploadInvoicePush, setup.is_production));
+                //Info: Production URL, or UAT when setup.is_production is false
                 client.Timeout = -1;
 
                 RestRequest request = new RestRequest(Method.POST);
@@ -359,7 +359,7 @@ namespace Integration
                 ABLogger.LogInfo(MethodBase.GetCurrentMethod(), "Step 6 : UploadInvoicePush response " + result, "HDBFin");
                 if (string.IsNullOrWhiteSpace(result))
                 {
-                    return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank Response from HDB Finance : UploadInvoicePush Token: " + token + ", Body: " + body);
+                    return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank Response from HDB Finance : UploadInvoicePush Body: " + body);
                 }
 
                 dynamic dResult = IntegrationConvert.JsonToDynamicObject(result);
@@ -407,8 +407,8 @@ namespace Integration
 
                 ABLogger.LogInfo(MethodBase.GetCurrentMethod(), "Step 2 Token : received", "HDBFin");
 
-                RestClient client = new RestClient(GetURL(url_type.UploadInvoiceImage, true));
-                //Info: Production URL
+                RestClient client = new RestClient(GetURL(url_type.UploadInvoiceImage, setup.is_production));
+                //Info: Production URL, or UAT when setup.is_production is false
                 client.Timeout = -1;
 
                 RestRequest request = new RestRequest(Method.POST);
@@ -433,7 +433,7 @@ namespace Integration
                 ABLogger.LogInfo(MethodBase.GetCurrentMethod(), "Step 3 : response " + result, "HDBFin");
                 if (string.IsNullOrWhiteSpace(result))
                 {
-                    return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank Response from HDB Finance : UploadInvoiceImage Token: " + token);
+                    return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank Response from HDB Finance : UploadInvoiceImage");
                 }
 
                 dynamic dResult = IntegrationConvert.JsonToDynamicObject(result);

@@ -303,6 +303,10 @@ namespace Integration
                 }
 
                 ABLogger.LogInfo(System.Reflection.MethodBase.GetCurrentMethod(), "Step 2: urltype " + urltype.ToString() + " xml: " +xml,"HSBC_");
+                // The builders return an empty document when the input cannot be written, such as
+                // no vendor, a vendor without invoices or a date that does not parse.
+                if (string.IsNullOrEmpty(xml))
+                    return new IntegrationRetObject(IntegrationReturnCode.Error, "Unable to prepare the payment file from the input");
 
                 // The XML is signed with the client private key and encrypted to the bank public
                 // key. On success, Message holds the encrypted text that becomes the request body.
@@ -358,7 +362,7 @@ namespace Integration
                 // The accepted response carries the bank's reply PGP-encrypted and base64-encoded
                 // under responseBase64. It is decrypted before it is stored in
                 // RequestResponse.response.
-                string outData = ParseHSBCOutput(response.Content , "responseBase64");
+                string outData = ParseHSBCOutput(response.Content , "responseBase64", setup);
                 ABLogger.LogInfo(System.Reflection.MethodBase.GetCurrentMethod(), "Step 7: response.responseBase64: " + outData, "HSBC_");
 
                 var rsp = new RequestResponse();
@@ -445,7 +449,7 @@ namespace Integration
                     return new IntegrationRetObject(IntegrationReturnCode.Error, IntegrationConvert.ToString(results.statusDesc));
                 }
 
-                string outData1 = ParseHSBCOutput(response.Content, "responseBase64");
+                string outData1 = ParseHSBCOutput(response.Content, "responseBase64", setup);
                 ABLogger.LogInfo(System.Reflection.MethodBase.GetCurrentMethod(), "Step 7: response.responseBase64: " + outData1, "HSBC_");
 
                 var response1 = new RequestResponse();
@@ -604,7 +608,7 @@ namespace Integration
 
                 // The statement reply uses reportBase64 rather than responseBase64. The decrypted
                 // report is returned as-is in JsonDataTable for TransactionStatus to parse.
-                string outData2 = ParseHSBCOutput(response.Content, "reportBase64");
+                string outData2 = ParseHSBCOutput(response.Content, "reportBase64", setup);
                 ABLogger.LogInfo(System.Reflection.MethodBase.GetCurrentMethod(), "Step 11: BnkStatement::result.reportBase64: " + outData2, "HSBC_");
 
                 IntegrationRetObject retObject = new IntegrationRetObject(IntegrationReturnCode.Ok, "");
@@ -621,7 +625,7 @@ namespace Integration
         /// Reads the base64 value under tag_no from a JSON response and PGP-decrypts it. An empty
         /// input or an empty value returns an empty string.
         /// </summary>
-        public static string ParseHSBCOutput(string strOutput, string tag_no)
+        public static string ParseHSBCOutput(string strOutput, string tag_no, Setup setup = null)
         {
             if (string.IsNullOrEmpty(strOutput))
                 return "" ;
@@ -644,9 +648,10 @@ namespace Integration
             // into an Error result.
             byte[] outDataByte = new byte[m_BufferSize];
 
-            // Responses are always decrypted with this fixed key file in the configuration
-            // directory, not with client_private_key_file_name from Setup.
-            string escapeKey = IntegrationConvert.GetServiceExecutionDirectory(AbFilePath.Configuration, false) + @"\Extreme_private_prod.asc";
+            // Responses are decrypted with the profile's client_private_key_file_name in the
+            // configuration directory, the key the request was signed with; without a setup, with
+            // the fixed key file.
+            string escapeKey = IntegrationConvert.GetServiceExecutionDirectory(AbFilePath.Configuration, false) + @"\" + (setup == null ? "Extreme_private_prod.asc" : setup.client_private_key_file_name);
 
             using (ABPGPEncryptDecrypt blobencrypt = new ABPGPEncryptDecrypt())
             {
@@ -675,16 +680,9 @@ namespace Integration
             string xml = "";
             try
             {
-                int invoiceCount = 0;
-                double invoiceSum = 0;
-                if (info.vendors[0].invoices != null)
-                {
-                    invoiceCount = info.vendors[0].invoices.Count;
-                    foreach (var items in info.vendors[0].invoices)
-                    {
-                        invoiceSum += items.invoice_amount;
-                    }
-                }
+                // The header counts and sums the credit transfers: the one of vendors[0].
+                int transferCount = 1;
+                double transferSum = info.vendors[0].transaction_amount;
 
                 //Header of transaction Message
                 xml += "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
@@ -701,11 +699,8 @@ namespace Integration
                 xml += "<Authstn>";
                 xml += "<Cd>ILEV</Cd>";
                 xml += "</Authstn>";
-                // NbOfTxs and CtrlSum count and sum the invoices, not the vendor transfers. For
-                // example, invoice amounts of 1000.5 and 250 give NbOfTxs 2 and CtrlSum 1250.5,
-                // whatever transaction_amount holds.
-                xml += "<NbOfTxs>" + invoiceCount + "</NbOfTxs>";
-                xml += "<CtrlSum>" + invoiceSum + "</CtrlSum>";
+                xml += "<NbOfTxs>" + transferCount + "</NbOfTxs>";
+                xml += "<CtrlSum>" + transferSum + "</CtrlSum>";
 
                 xml += "<InitgPty>";
                 xml += "<Id>";
@@ -872,20 +867,14 @@ namespace Integration
             string xml = "";
             try
             {
-                // The totals run over the invoices of every vendor. For example, two vendors with
-                // 2 and 3 invoices give NbOfTxs 5, and CtrlSum is the sum of all five
-                // invoice_amount values.
-                int invoiceCount = 0;
-                double invoiceSum = 0;
+                // The totals run over the credit transfers, one per vendor. For example, two vendors
+                // give NbOfTxs 2, and CtrlSum is the sum of their two transaction_amount values.
+                int transferCount = 0;
+                double transferSum = 0;
                 foreach (var items in info.vendors)
                 {
-                    // This loop has no null check, so a vendor whose invoices list is null throws.
-                    // The catch below then makes the whole method return an empty string.
-                    foreach (var items1 in items.invoices)
-                    {
-                        invoiceSum += items1.invoice_amount;
-                        invoiceCount++;
-                    }
+                    transferSum += items.transaction_amount;
+                    transferCount++;
                 }
 
                 //Header of transaction Message
@@ -900,8 +889,8 @@ namespace Integration
                 xml += "<Authstn>";
                 xml += "<Cd>ILEV</Cd>";
                 xml += "</Authstn>";
-                xml += "<NbOfTxs>" + invoiceCount + "</NbOfTxs>";
-                xml += "<CtrlSum>" + invoiceSum + "</CtrlSum>";
+                xml += "<NbOfTxs>" + transferCount + "</NbOfTxs>";
+                xml += "<CtrlSum>" + transferSum + "</CtrlSum>";
 
                 xml += "<InitgPty>";
                 xml += "<Id>";

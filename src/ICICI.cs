@@ -70,8 +70,8 @@ namespace Integration
                         string strJsonDec = DecryptUsingCertificate(strRet, EncryptionMode.Other);
 
                         var vdata = JsonConvert.DeserializeObject<dynamic>(strJsonDec);
-                        status = vdata.Response;
-                        message = vdata.Message;
+                        status = IntegrationConvert.ToString(vdata.Response);
+                        message = IntegrationConvert.ToString(vdata.Message);
                     }
                     catch (Exception ex)
                     {

@@ -21,21 +21,16 @@ namespace Integration
             /// </summary>
             private static string BaseURL = "https://apibankingone.icicibank.com/api/Corporate/CIB/v1/";
 
-            // The aggregator's identity, key and certificate files, set by setAggregator.
-            private static string AggrID = "";
-            private static string AggrName = "";
-            private static string APIKey = "";
-            private static string XForwardedFor = "";
-            private static string EncryptionFile = "";
-            private static string DecryptionFile = "";
-            private static string CertificatePassword = "";
-
-            // Calls that name no aggregator, such as InstaOD's, use the set that setAggregator
-            // gives for none.
-            static ICICI()
-            {
-                setAggregator(null);
-            }
+            // The aggregator's identity, key and certificate files, set by setAggregator for the
+            // calling thread only, so calls on other threads for another aggregator cannot change
+            // them between the set and the request.
+            [ThreadStatic] private static string AggrID;
+            [ThreadStatic] private static string AggrName;
+            [ThreadStatic] private static string APIKey;
+            [ThreadStatic] private static string XForwardedFor;
+            [ThreadStatic] private static string EncryptionFile;
+            [ThreadStatic] private static string DecryptionFile;
+            [ThreadStatic] private static string CertificatePassword;
 
             public enum EncryptionMode
             {

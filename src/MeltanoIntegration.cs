@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -74,7 +75,7 @@ namespace Integration
             dynamic retJson = IntegrationConvert.JsonToDynamicObject(res);
             // The call counts as accepted only when the response's status converts to 1. In both
             // outcomes the raw response text is returned as the message.
-            if (IntegrationConvert.ToInt32(retJson.status) != 1)
+            if (retJson == null || IntegrationConvert.ToInt32(retJson.status) != 1)
                 return new IntegrationRetObject(IntegrationReturnCode.Error, res);
             else
                 return new IntegrationRetObject(IntegrationReturnCode.Ok, res);
@@ -358,14 +359,14 @@ string source)
                 TotAmt = copy_from.TotAmt;
                 AssAmt = copy_from.AssAmt;
                 // Zero tax values and rates go out as empty strings, and non-zero ones as
-                // double.ToString() in the current culture. For example, 0 becomes "", 9 becomes
-                // "9", and 2.5 becomes "2.5" where the decimal separator is a dot.
-                SgstVal = copy_from.SgstVal == 0 ? "" : copy_from.SgstVal.ToString();
-                CgstVal = copy_from.CgstVal == 0 ? "" : copy_from.CgstVal.ToString();
-                IgstVal = copy_from.IgstVal == 0 ? "" : copy_from.IgstVal.ToString();
-                SGstRt = copy_from.SGstRt == 0 ? "" : copy_from.SGstRt.ToString();
-                CGstRt = copy_from.CGstRt == 0 ? "" : copy_from.CGstRt.ToString();
-                IGstRt = copy_from.IGstRt == 0 ? "" : copy_from.IGstRt.ToString();
+                // double.ToString() with a dot for the decimal separator, whatever the culture. For
+                // example, 0 becomes "", 9 becomes "9", and 2.5 becomes "2.5".
+                SgstVal = copy_from.SgstVal == 0 ? "" : copy_from.SgstVal.ToString(CultureInfo.InvariantCulture);
+                CgstVal = copy_from.CgstVal == 0 ? "" : copy_from.CgstVal.ToString(CultureInfo.InvariantCulture);
+                IgstVal = copy_from.IgstVal == 0 ? "" : copy_from.IgstVal.ToString(CultureInfo.InvariantCulture);
+                SGstRt = copy_from.SGstRt == 0 ? "" : copy_from.SGstRt.ToString(CultureInfo.InvariantCulture);
+                CGstRt = copy_from.CGstRt == 0 ? "" : copy_from.CGstRt.ToString(CultureInfo.InvariantCulture);
+                IGstRt = copy_from.IGstRt == 0 ? "" : copy_from.IGstRt.ToString(CultureInfo.InvariantCulture);
                 TotItemVal = copy_from.TotItemVal;
                 ForCur = copy_from.ForCur;
                 Sup_Gstin = copy_from.Sup_Gstin;

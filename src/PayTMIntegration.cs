@@ -32,7 +32,7 @@ namespace Integration
                 case url_type.GetPaymentStatusQRCode:
                     return production ? "https://securegw.paytm.in/v3/order/status" : "https://securegw-stage.paytm.in/v3/order/status";
                 case url_type.GetPaymentStatusLink:
-                    return production ? "https://securegw.paytm.in/v3/link/fetchTransaction" : "https://securegw-stage.paytm.in/link/fetchTransaction";
+                    return production ? "https://securegw.paytm.in/link/fetchTransaction" : "https://securegw-stage.paytm.in/link/fetchTransaction";
                 default:
                     return "";
             }
@@ -144,8 +144,8 @@ namespace Integration
             var json_obj = IntegrationConvert.JsonToDynamicObject(load_data);
             // Only the "body" part of the reply is mapped onto the class, and "head" is ignored. A
             // reply without a body, or one that cannot be mapped, leaves resp_class null.
-            create_link_response resp_class = IntegrationConvert.JsonToClass(typeof(create_link_response), IntegrationConvert.ToString(json_obj.body)) as create_link_response;
-            if (resp_class == null)
+            create_link_response resp_class = IntegrationConvert.JsonToClass(typeof(create_link_response), IntegrationConvert.ToString(json_obj?.body)) as create_link_response;
+            if (resp_class == null || resp_class.resultInfo == null)
             {
                 ABLogger.LogException(MethodInfo.GetCurrentMethod(), null, "PayTM Generate Link Failure : " + load_data, "");
                 return new IntegrationRetObject(IntegrationReturnCode.Error, "unable to cast in response, Response is " + load_data);
@@ -202,12 +202,19 @@ namespace Integration
                 }
                 else
                 {
+                    // The fetch succeeds for a link with no payment or only failed ones too, so
+                    // the link counts as paid only when one of its orders succeeded.
+                    dynamic paid_order = null;
+                    if (json_obj.body.orders != null)
+                        foreach (dynamic order in json_obj.body.orders)
+                            if (IntegrationConvert.ToString(order.orderStatus) == "SUCCESS") paid_order = order;
+                    if (paid_order == null)
+                        return new IntegrationRetObject(IntegrationReturnCode.Error, "Not Completed : Message from PayTM : " + json_obj.body.resultInfo.resultMessage);
                     // For link payments, the amount reported back is the caller's amount, not a
-                    // value read from the gateway reply. txn_id comes from the first order in the
-                    // reply.
+                    // value read from the gateway reply. txn_id comes from the paid order.
                     VerifyPayment_response verify_pay = new VerifyPayment_response();
                     verify_pay.message = IntegrationConvert.ToString(json_obj.body.resultInfo.resultMessage);
-                    verify_pay.txn_id = json_obj.body.orders[0].txnId;
+                    verify_pay.txn_id = paid_order.txnId;
                     verify_pay.amount = amount;
                     return new IntegrationRetObject(IntegrationReturnCode.Ok, IntegrationConvert.ClassToJson(verify_pay));
                 }
@@ -300,7 +307,7 @@ namespace Integration
             var json_obj = IntegrationConvert.JsonToDynamicObject(load_data);
             // As with links, only the reply's "body" is mapped. Both a failed mapping and a
             // missing resultInfo are handled just below.
-            create_qrcode_response resp_class = IntegrationConvert.JsonToClass(typeof(create_qrcode_response), IntegrationConvert.ToString(json_obj.body)) as create_qrcode_response;
+            create_qrcode_response resp_class = IntegrationConvert.JsonToClass(typeof(create_qrcode_response), IntegrationConvert.ToString(json_obj?.body)) as create_qrcode_response;
             if (resp_class == null || resp_class.resultInfo == null)
             {
                 ABLogger.LogException(MethodInfo.GetCurrentMethod(), null, "PayTM Generate QR Failure : " + load_data, "");

@@ -304,11 +304,10 @@ namespace Integration
             string jsonBody = serializer.Serialize(dict);
 
 
-            // Strips every backslash, then unwraps any value that is an object serialized as a
-            // quoted string, so nested objects appear as raw JSON in the body. This also removes
-            // escapes from ordinary string values, so a value that holds a quote or backslash
-            // produces JSON that differs from what was signed.
-            jsonBody = jsonBody.Replace("\\", "").Replace(":\"{", ":{").Replace("}\",", "},");
+            // Unwraps any value that is an object serialized as a quoted string, so nested objects
+            // appear as raw JSON in the body. The serializer's escapes in string values stay, so a
+            // value that holds a quote or backslash reads back as the value that was signed.
+            jsonBody = jsonBody.Replace(":\"{", ":{").Replace("}\",", "},");
 
 
             // The envelope is assembled by hand around the serialized body. The checksum in the
@@ -404,7 +403,7 @@ namespace Integration
             string jsonBody = serializer.Serialize(dict);
 
 
-            jsonBody = jsonBody.Replace("\\", "").Replace(":\"{", ":{").Replace("}\",", "},");
+            jsonBody = jsonBody.Replace(":\"{", ":{").Replace("}\",", "},");
 
 
 
@@ -477,13 +476,16 @@ namespace Integration
             // a whole number.
             transactionAmount = IntegrationConvert.ToDouble(info.transactionAmount) * 100.0;
 
-            // Convert to Paisa
+            // Convert to Paisa for the request, and give the caller back its own amount after it,
+            // so a retry with the same object is not converted twice.
+            string callerAmount = info.transactionAmount;
             info.transactionAmount = IntegrationConvert.ToString(transactionAmount);
 
             var json = IntegrationConvert.ClassToJson(info);
 
             ABLogger.LogInfo(System.Reflection.MethodBase.GetCurrentMethod(), "info " + json, "PayTMEDC_");
             string responseString = postDataForRequest(info, setup);
+            info.transactionAmount = callerAmount;
 
             ABLogger.LogInfo(System.Reflection.MethodBase.GetCurrentMethod(), "response " + responseString, "PayTMEDC_");
 
@@ -496,9 +498,8 @@ namespace Integration
 
            
             // The body is re-serialized from the dynamic object and then bound to
-            // SalesResponseInfo. If the response has no body, dy.body throws, because this method
-            // has no try/catch.
-            SalesResponseInfo result = IntegrationConvert.JsonToClass(typeof(SalesResponseInfo), IntegrationConvert.ToString(dy.body)) as SalesResponseInfo;
+            // SalesResponseInfo. A response that is not JSON or has no body binds to null.
+            SalesResponseInfo result = IntegrationConvert.JsonToClass(typeof(SalesResponseInfo), IntegrationConvert.ToString(dy?.body)) as SalesResponseInfo;
 
             if (result == null)
             {

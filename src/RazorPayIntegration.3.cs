@@ -52,7 +52,8 @@ namespace Integration
                 else
                 {
                     ret.Success = false;
-                    ret.ErrorMessage = response.ErrorMessage; 
+                    // An HTTP error status carries no transport error, so the gateway's reply is the reason.
+                    ret.ErrorMessage = response.ErrorMessage ?? response.Content;
                 }
                 return ret;
             }
@@ -199,14 +200,16 @@ namespace Integration
             catch (WebException e)
             {
                 // On an HTTP error, the gateway's "error" field becomes the return value. Without
-                // it the result is an empty string. Exceptions other than WebException reach the
-                // caller.
+                // it, or when the body is empty or not a JSON object, the result is an empty string.
+                // Exceptions other than WebException reach the caller.
                 if (e.Response != null)
                 {
 
-                    var respStream = new StreamReader(e.Response.GetResponseStream()).ReadToEnd();
-                    var obj = JsonConvert.DeserializeObject(respStream);
-                    if (((dynamic)obj).error != null)
+                    string respStream;
+                    using (var reader = new StreamReader(e.Response.GetResponseStream()))
+                        respStream = reader.ReadToEnd();
+                    var obj = IntegrationConvert.JsonToDynamicObject(respStream) as JObject;
+                    if (obj != null && ((dynamic)obj).error != null)
                     {
                         responseString = IntegrationConvert.ToString(((dynamic)obj).error);
                     }

@@ -79,12 +79,12 @@ namespace Integration
             else if (vBoundObject.status != "created")
             {
                 ABLogger.LogException(System.Reflection.MethodInfo.GetCurrentMethod(), null, "Razorpay Create Account Failure : " + returnJson, "");
-                // If the reply carries neither errors nor description, the method falls through
-                // and still reports success with whatever id the reply holds.
                 if (vBoundObject.errors != null)
                     return new IntegrationRetObject(IntegrationReturnCode.Error, "Error: " + vBoundObject.errors);
                 else if (vBoundObject.description != null)
                     return new IntegrationRetObject(IntegrationReturnCode.Error, "Error: " + vBoundObject.description);
+                else
+                    return new IntegrationRetObject(IntegrationReturnCode.Error, "Error: " + returnJson);
             }
 
             IntegrationRetObject retObj = new IntegrationRetObject(IntegrationReturnCode.Success, IntegrationConvert.ToString(vBoundObject.id));

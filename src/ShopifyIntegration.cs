@@ -4,6 +4,9 @@ using System.Runtime.Serialization;
 using RestSharp;
 using RestSharp.Authenticators;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Integration
 {
@@ -395,7 +398,23 @@ namespace Integration
                 return new IntegrationRetObject(IntegrationReturnCode.Error, "Response content is blank");
 
             else
-                return new IntegrationRetObject(IntegrationReturnCode.Ok, response.Content);
+            {
+                // Shopify gives at most 250 orders a page and names the next page in the Link
+                // header, so the orders of the pages that follow are added to the first page's list.
+                string content = response.Content;
+                for (IRestResponse page = response; ;)
+                {
+                    Match next = Regex.Match(IntegrationConvert.ToString(page.Headers.FirstOrDefault(h => string.Equals(h.Name, "Link", StringComparison.OrdinalIgnoreCase))?.Value), "<([^>]+)>;\\s*rel=\"next\"");
+                    if (!next.Success) break;
+                    page = restClient.Execute(new RestRequest(new Uri(next.Groups[1].Value).PathAndQuery, Method.GET));
+                    if (page.StatusCode != HttpStatusCode.OK || string.IsNullOrWhiteSpace(page.Content))
+                        return new IntegrationRetObject(IntegrationReturnCode.Error, "Response StatusCode is not OK :: " + page.Content);
+                    JObject all = JObject.Parse(content);
+                    ((JArray)all["orders"]).Merge(JObject.Parse(page.Content)["orders"]);
+                    content = all.ToString(Formatting.None);
+                }
+                return new IntegrationRetObject(IntegrationReturnCode.Ok, content);
+            }
         }
 
 

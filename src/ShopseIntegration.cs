@@ -367,7 +367,6 @@ namespace Integration
                 cipher.DoFinal(plainBytes, retLen);
 
                 string message = Encoding.UTF8.GetString(plainBytes).TrimEnd("\r\n\0".ToCharArray());
-                Console.WriteLine("decryptedReq: " + message);
                 return message;
             }
             catch (Exception)

@@ -405,8 +405,7 @@ namespace Integration
             // Only invoices in this exact status string are asked for; the service matches it as
             // text, so spelling and case matter.
             search.statuses = new List<string> { "Shipped complete" };
-            // Only the first page is ever requested, so invoices beyond one page of results in the
-            // range are not returned.
+            // Pages are asked for from the first on, until one comes back with no invoices.
             search.pageNumber = "1";
             search.filterBy = "1";
             string resp = GetData(url_type.SaveInvoice, setup, IntegrationConvert.ClassToJson(search));
@@ -440,17 +439,25 @@ namespace Integration
 
                     // If orderInvoiceList is missing this throws at runtime instead of returning
                     // an error object; an empty list gives Ok with "[]".
-                    foreach (dynamic sh in ret.orderInvoiceList)
+                    while (ret.orderInvoiceList.Count > 0)
                     {
-                        // Each entry is written back to JSON and read into the typed record, so
-                        // fields without a matching member are dropped; entries that fail to
-                        // convert are skipped and not reported.
-                        ResponseInvoice shipment = IntegrationConvert.JsonToClass(typeof(ResponseInvoice), IntegrationConvert.ClassToJson(sh)) as ResponseInvoice;
-                        
-                        if (shipment != null)
+                        foreach (dynamic sh in ret.orderInvoiceList)
                         {
-                            shipments.Add(shipment);
+                            // Each entry is written back to JSON and read into the typed record, so
+                            // fields without a matching member are dropped; entries that fail to
+                            // convert are skipped and not reported.
+                            ResponseInvoice shipment = IntegrationConvert.JsonToClass(typeof(ResponseInvoice), IntegrationConvert.ClassToJson(sh)) as ResponseInvoice;
+                        
+                            if (shipment != null)
+                            {
+                                shipments.Add(shipment);
+                            }
                         }
+                        search.pageNumber = IntegrationConvert.ToString(IntegrationConvert.ToInt32(search.pageNumber) + 1);
+                        resp = GetData(url_type.SaveInvoice, setup, IntegrationConvert.ClassToJson(search));
+                        ret = IntegrationConvert.JsonToDynamicObject(resp);
+                        if (ret == null || IntegrationConvert.ToInt32(ret.responseCode) != 0)
+                            return new IntegrationRetObject(IntegrationReturnCode.Error, "Invoice page " + search.pageNumber + ": " + (ret == null ? resp : IntegrationConvert.ToString(ret.responseMessage)));
                     }
                     // On success the message is empty and the result is only in JsonDataTable, as
                     // the JSON of the list of records.

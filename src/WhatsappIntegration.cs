@@ -91,7 +91,11 @@ namespace Integration
             public List<string> attachment_paths;
         }
 
-        public static void SendWhatsAppMessage(RequestInfo info)
+        /// <summary>
+        /// Posts the message once for the phone numbers and once for the groups. Ok when every post
+        /// was accepted; otherwise Error with the reason.
+        /// </summary>
+        public static IntegrationRetObject SendWhatsAppMessage(RequestInfo info)
         {
             var client = new RestClient(info.url);
             var request = new RestRequest(Method.POST);
@@ -150,14 +154,18 @@ namespace Integration
                         request.AddParameter("receiverMobileNo", num);
                     }
                     IRestResponse response = client.Execute(request);
+                    if (!response.IsSuccessful)
+                        return new IntegrationRetObject(IntegrationReturnCode.Error, "Error: WhatsApp " + (response.ErrorMessage ?? response.StatusCode + " " + response.Content));
                 }
             }
             catch (Exception ex)
             { 
+                return new IntegrationRetObject(IntegrationReturnCode.Error, "Error: " + ex.Message);
             }
             finally
             { 
             }
+            return new IntegrationRetObject(IntegrationReturnCode.Ok, "");
         }
 
         private enum url_type
@@ -365,6 +373,11 @@ namespace Integration
             if (string.IsNullOrWhiteSpace(responseData))
             {
                 return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank Response from WhatsAppWeb MyOperator");
+            }
+            // postDataMyOperator reports a failed post as text starting with "Error: ".
+            else if (responseData.StartsWith("Error: "))
+            {
+                return new IntegrationRetObject(IntegrationReturnCode.Error, responseData);
             }
             else
             {

@@ -222,7 +222,7 @@ namespace StandIn
             app.MapPost("/reports/2021-06-30/reports", async (HttpRequest request) =>
             {
                 var body = await Shared.ReadJson(request);
-                if (string.IsNullOrWhiteSpace((string)body?["reportType"]) || string.IsNullOrWhiteSpace((string)body["marketplaceIds"]))
+                if (string.IsNullOrWhiteSpace((string)body?["reportType"]) || !(body["marketplaceIds"] is JsonArray marketplaces) || marketplaces.Count == 0 || marketplaces.Any(m => string.IsNullOrWhiteSpace((string)m)))
                     return Results.Json(new { errors = new[] { new { code = "InvalidInput", message = "reportType and marketplaceIds are required" } } }, statusCode: 400);
                 string id = NextId();
                 SpReports[id] = new JsonObject { ["reportId"] = id, ["reportType"] = (string)body["reportType"], ["dataStartTime"] = (string)body["dataStartTime"], ["dataEndTime"] = (string)body["dataEndTime"], ["processingStatus"] = "IN_PROGRESS" };
@@ -233,7 +233,7 @@ namespace StandIn
                 SpReports.TryGetValue(id, out var report) ? Results.Content(report.ToJsonString(), "application/json")
                     : Results.Json(new { errors = new[] { new { code = "NotFound", message = "Report not found" } } }, statusCode: 404)).RequireHost("sellingpartnerapi-na.amazon.com");
 
-            app.MapGet("/reports/2021-06-30/documents/DOC-{id}", (string id) =>
+            app.MapGet("/reports/2021-06-30/documents/{id}", (string id) =>
                 Documents.ContainsKey(id) ? Results.Json(new { reportDocumentId = id, url = "https://sellingpartnerapi-na.amazon.com/_documents/" + id })
                     : Results.Json(new { errors = new[] { new { code = "NotFound", message = "Document not found" } } }, statusCode: 404)).RequireHost("sellingpartnerapi-na.amazon.com");
 

@@ -70,7 +70,7 @@ namespace StandIn
                     return Results.Json(new { status = "FAILURE", errors = "aggregatorID, debitAccountNumber and paymentType FUNDS_TRANSFER are required" });
                 if (credit == null || string.IsNullOrWhiteSpace((string)credit["creditAccountNumber"]) || string.IsNullOrWhiteSpace((string)credit["IFSCCode"]) || !decimal.TryParse((string)credit["creditAmount"], out var amount) || amount <= 0)
                     return Results.Json(new { status = "FAILURE", errors = "creditMap needs creditAccountNumber, IFSCCode and a positive creditAmount" });
-                return Results.Json(new { status = "SUCCESS", access_token = Guid.NewGuid().ToString("N"), token_type = "Bearer", reqRefNumber = (string)body["reqRefNumber"] });
+                return Results.Json(new { req_resno = (string)body["reqRefNumber"], message = "Funds transfer of " + amount + " accepted", status_Code = 200, status = "SUCCESS", api_req_refno = (string)body["aPIReqRefNo"], api_res_refno = "SBI" + Random.Shared.NextInt64(1000000000, 9999999999) });
             }).RequireHost("apihub.yonobussiness.sbi");
         }
 

@@ -98,6 +98,10 @@ namespace StandIn
                     XNamespace ns = "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03";
                     var document = XDocument.Parse(plain);
                     var info = document.Descendants(ns + "PmtInf").First();
+                    var header = document.Descendants(ns + "GrpHdr").First();
+                    var amounts = info.Elements(ns + "CdtTrfTxInf").Select(t => (decimal)t.Descendants(ns + "InstdAmt").First()).ToList();
+                    if ((int)header.Element(ns + "NbOfTxs") != amounts.Count || (decimal)header.Element(ns + "CtrlSum") != amounts.Sum())
+                        return Reject("NbOfTxs and CtrlSum do not match the credit transfers");
                     string referenceId = "HSBC" + Random.Shared.NextInt64(1000000000, 9999999999);
                     var transfers = new JsonArray();
                     foreach (var transfer in info.Elements(ns + "CdtTrfTxInf"))

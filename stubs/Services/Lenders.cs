@@ -109,7 +109,14 @@ namespace StandIn
                 return header.StartsWith("Bearer ") && HdbTokens.ContainsKey(header.Substring(7));
             };
 
-            app.MapPost("/uam-hdb/authenticate-client", async (HttpRequest request) =>
+            // Production paths on api.lender.example, UAT paths on uat.lender.example.
+            void Map(string production, string uat, Delegate handler)
+            {
+                app.MapPost(production, handler).RequireHost(hosts[0]);
+                app.MapPost(uat, handler).RequireHost(hosts[1]);
+            }
+
+            Map("/uam-hdb/authenticate-client", "/uam-api/authenticate-client", async (HttpRequest request) =>
             {
                 var body = await Body(request);
                 if (!HdbClients.TryGetValue((string)body["sClientIdentifier"] ?? "", out var secret) || secret != (string)body["sClientSecret"])
@@ -117,9 +124,9 @@ namespace StandIn
                 string token = Guid.NewGuid().ToString("N");
                 HdbTokens[token] = true;
                 return Results.Json(new { oStatus = new { iStatus = 200, sStatus = "SUCCESS" }, oBody = new { payLoad = new { oauthToken = new { access_token = token, token_type = "bearer", expires_in = 3600 } } } });
-            }).RequireHost(hosts);
+            });
 
-            app.MapPost("/gonogo/do-validation/pos/get-do-info", async (HttpRequest request) =>
+            Map("/gonogo/do-validation/pos/get-do-info", "/gonogo-api/do-validation/pos/get-do-info", async (HttpRequest request) =>
             {
                 if (!signedIn(request) || request.Headers["sToken"] != request.Headers.Authorization.ToString().Substring(7))
                     return Results.Json(new { statusCode = 401, message = "Invalid token" });
@@ -127,18 +134,18 @@ namespace StandIn
                 if (!HdbDeals.TryGetValue((string)body["headerId"] ?? "", out var deal))
                     return Results.Json(new { statusCode = 404, message = "DO not found" });
                 return Results.Content(new JsonObject { ["statusCode"] = 200, ["hdbResponse"] = deal.DeepClone() }.ToJsonString(), "application/json");
-            }).RequireHost(hosts);
+            });
 
-            app.MapPost("/smart-interface/image-service/file-service", async (HttpRequest request) =>
+            Map("/smart-interface/image-service/file-service", "/smart-interface/100/file-service", async (HttpRequest request) =>
             {
                 if (!signedIn(request)) return Results.Json(new { statusCode = 401, message = "Invalid token" });
                 var body = await Body(request);
                 if (string.IsNullOrWhiteSpace((string)body["fileData"]) || !HdbDeals.ContainsKey((string)body["referenceId"] ?? ""))
                     return Results.Json(new { statusCode = 400, message = "referenceId or fileData invalid" });
-                string url = "https://api.lender.example/files/" + Guid.NewGuid().ToString("N") + "/" + (string)body["filename"];
+                string url = "https://" + request.Host.Host + "/files/" + Guid.NewGuid().ToString("N") + "/" + (string)body["filename"];
                 HdbFiles[url] = (string)body["fileData"];
                 return Results.Json(new { statusCode = 200, payload = new { url } });
-            }).RequireHost(hosts);
+            });
 
             app.MapPost("/hubx/invoice-push", async (HttpRequest request) =>
             {
@@ -148,6 +155,7 @@ namespace StandIn
                 var images = data?["oAdditionalData"]?["aInvoiceImages"] as JsonArray;
                 if (images == null || images.Count == 0 || images.Any(i => !HdbFiles.ContainsKey((string)i ?? "")))
                     return Results.Json(new { iStatusCode = 400, sMessage = "Invoice image not found" });
+                body["host"] = request.Host.Host;
                 Hold("hdb", body.DeepClone());
                 return Results.Json(new { iStatusCode = 200, sAcknowledgementId = "ACK" + Random.Shared.NextInt64(100000000, 999999999) });
             }).RequireHost(hosts);

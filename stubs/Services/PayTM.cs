@@ -87,19 +87,19 @@ namespace StandIn
                 return Reply(reply);
             }).RequireHost(Hosts);
 
-            foreach (var path in new[] { "/link/fetchTransaction", "/v3/link/fetchTransaction" })
-                app.MapPost(path, async (HttpRequest request) =>
-                {
-                    var (body, signed) = await Read(request, "signature");
-                    if (!signed) return Reply(Result("FAILED", "2005", "Checksum provided is invalid"));
-                    if (!Links.TryGetValue((string)body["linkId"] ?? "", out var link) || (string)link["mid"] != (string)body["mid"])
-                        return Reply(Result("FAILED", "2004", "Invalid link id"));
-                    if (!(bool)link["paid"])
-                        return Reply(Result("FAILED", "2009", "No transaction found for the link"));
-                    var reply = Result("SUCCESS", "200", "Success");
-                    reply["orders"] = new JsonArray(new JsonObject { ["txnId"] = (string)link["txnId"], ["txnAmount"] = (decimal)link["amount"], ["orderStatus"] = "SUCCESS" });
-                    return Reply(reply);
-                }).RequireHost(Hosts);
+            app.MapPost("/link/fetchTransaction", async (HttpRequest request) =>
+            {
+                var (body, signed) = await Read(request, "signature");
+                if (!signed) return Reply(Result("FAILED", "2005", "Checksum provided is invalid"));
+                if (!Links.TryGetValue((string)body["linkId"] ?? "", out var link) || (string)link["mid"] != (string)body["mid"])
+                    return Reply(Result("FAILED", "2004", "Invalid link id"));
+                // A link not paid yet has no orders.
+                var reply = Result("SUCCESS", "200", "Success");
+                reply["orders"] = (bool)link["paid"]
+                    ? new JsonArray(new JsonObject { ["txnId"] = (string)link["txnId"], ["txnAmount"] = (decimal)link["amount"], ["orderStatus"] = "SUCCESS" })
+                    : new JsonArray();
+                return Reply(reply);
+            }).RequireHost(Hosts);
 
             app.MapPost("/paymentservices/qr/create", async (HttpRequest request) =>
             {

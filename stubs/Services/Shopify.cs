@@ -1,5 +1,5 @@
 // Stand-in for Shopify shops: the OAuth authorize page and access-token exchange, and the orders
-// list, for each shop a test sets up (host "<shop>" and "<shop>.myshopify.com").
+// list (at most 250 a page, the next page named in the Link header), for each shop a test sets up (host "<shop>" and "<shop>.myshopify.com").
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 
@@ -17,6 +17,7 @@ namespace StandIn
         }
 
         static readonly ConcurrentDictionary<string, Shop> Shops = new(StringComparer.OrdinalIgnoreCase);
+        static readonly ConcurrentDictionary<string, (DateTime from, DateTime to, int offset)> Pages = new();
 
         static Shop Find(HttpRequest request) =>
             Shops.TryGetValue(request.Host.Host.Replace(".myshopify.com", ""), out var shop) ? shop : null;
@@ -68,8 +69,23 @@ namespace StandIn
                     return Results.Json(new { errors = "[API] Invalid API key or access token (unrecognized login or wrong password)" }, statusCode: 401);
                 DateTime from = DateTime.TryParse(request.Query["created_at_min"], out var a) ? a : DateTime.MinValue;
                 DateTime to = DateTime.TryParse(request.Query["created_at_max"], out var b) ? b : DateTime.MaxValue;
-                int limit = int.TryParse(request.Query["limit"], out var l) ? l : 50;
-                var orders = shop.Orders.Where(o => DateTime.TryParse((string)o["created_at"], out var created) && created >= from && created <= to).Take(limit);
+                int offset = 0;
+                // A page after the first is named by its page_info alone, which stands for the first page's filter.
+                if (request.Query.ContainsKey("page_info"))
+                {
+                    if (!Pages.TryGetValue(request.Query["page_info"].ToString(), out var cursor))
+                        return Results.Json(new { errors = "page_info - Invalid value." }, statusCode: 400);
+                    (from, to, offset) = cursor;
+                }
+                int limit = Math.Min(int.TryParse(request.Query["limit"], out var l) ? l : 50, 250);
+                var matching = shop.Orders.Where(o => DateTime.TryParse((string)o["created_at"], out var created) && created >= from && created <= to).ToList();
+                var orders = matching.Skip(offset).Take(limit);
+                if (offset + limit < matching.Count)
+                {
+                    string pageInfo = Guid.NewGuid().ToString("N");
+                    Pages[pageInfo] = (from, to, offset + limit);
+                    request.HttpContext.Response.Headers["Link"] = "<https://" + request.Host + "/admin/api/2023-01/orders.json?limit=" + limit + "&page_info=" + pageInfo + ">; rel=\"next\"";
+                }
                 return Results.Content(new JsonObject { ["orders"] = new JsonArray(orders.Select(o => o.DeepClone()).ToArray()) }.ToJsonString(), "application/json");
             });
         }

@@ -1,5 +1,5 @@
 // Stand-in for the WhatsApp services: a message sender at an address of the caller's (host
-// wa.example) that records each form post, the reseller API of app.messageautosender.com, and the
+// wa.example) that records each form post of a sender a test sets up, the reseller API of app.messageautosender.com, and the
 // campaign API of backend.api-wa.co.
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
@@ -10,6 +10,7 @@ namespace StandIn
     {
         static readonly JsonArray Messages = new();
         static readonly ConcurrentDictionary<string, string> Resellers = new();
+        static readonly ConcurrentDictionary<string, string> Senders = new();
         static readonly ConcurrentDictionary<string, JsonObject> Customers = new();
 
         static IResult Ok(JsonNode result) => Results.Content(new JsonObject { ["status"] = 200, ["message"] = "Success", ["result"] = result }.ToJsonString(), "application/json");
@@ -30,11 +31,18 @@ namespace StandIn
                 Resellers[user] = (string)(await Shared.ReadJson(request))["password"];
                 return Results.Ok();
             });
+            app.MapPost("/_stand-in/whatsapp/senders/{user}", async (string user, HttpRequest request) =>
+            {
+                Senders[user] = (string)(await Shared.ReadJson(request))["password"];
+                return Results.Ok();
+            });
             app.MapGet("/_stand-in/whatsapp/messages", () => { lock (Messages) return Results.Content(Messages.ToJsonString(), "application/json"); });
 
             app.MapPost("/{**path}", async (HttpRequest request) =>
             {
                 var form = await request.ReadFormAsync();
+                if (!Senders.TryGetValue(form["username"].ToString(), out var password) || password != form["password"])
+                    return Results.Json(new { status = "error", message = "Invalid username or password" }, statusCode: 401);
                 var record = new JsonObject(form.Select(f => KeyValuePair.Create(f.Key, (JsonNode)JsonValue.Create(f.Value.ToString()))));
                 var files = new JsonArray();
                 foreach (var file in form.Files)

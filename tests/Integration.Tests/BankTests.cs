@@ -126,13 +126,15 @@ namespace Integration.Tests
     public class SBITests
     {
         [Fact]
-        public void FundsTransfer_ReturnsTheAccessToken()
+        public void FundsTransfer_ReturnsTheBanksReply()
         {
             var info = new SBI.PaymentTransactionRequest { aggregator_id = "AGG1", debit_Account_Number = "30000000001", credit_Amount = "1500", credit_Account_Number = "40000000002", IFSC = "SBIN0000300", beneficiary_Name = "Vendor", req_Refno = "R1" };
 
             var payment = SBI.MakeSinglePayment(info);
             Assert.Equal(IntegrationReturnCode.Ok, payment.ReturnCode);
-            Assert.Equal(32, payment.JsonDataTable.Length);
+            var reply = (SBI.PaymentTransactionRequestResponse)IntegrationConvert.JsonToClass(typeof(SBI.PaymentTransactionRequestResponse), payment.JsonDataTable);
+            Assert.Equal("R1", reply.req_resno);
+            Assert.Equal("SUCCESS", reply.status);
             Assert.Equal(IntegrationReturnCode.Ok, SBI.OtpRequest(info).ReturnCode);
 
             info.IFSC = "";

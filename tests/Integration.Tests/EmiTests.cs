@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace Integration.Tests
@@ -13,8 +14,13 @@ namespace Integration.Tests
             StandIn.Post("shopse/transactions/" + order, @"{""consumer"":{""mobile"":""9000000007"",""consumerName"":""Neha"",""address"":{""city"":""Pune""}},""charge"":{""amount"":""15999""},""product"":{""name"":""Phone X"",""serialNumber"":""SN1""},""payment"":{""bankName"":""HDFC"",""emi"":""6""}}");
             var setup = new ShopseIntegration.IntegrationSetup { client_secret_key = "c2hvcHNlLXNlY3JldA==", x_api_key = "x-key-1" };
 
+            var console = new StringWriter();
+            var output = Console.Out;
+            Console.SetOut(console);
             var pending = ShopseIntegration.GetOrderRequest(setup, order);
+            Console.SetOut(output);
             Assert.True(pending.ReturnCode == IntegrationReturnCode.Ok, pending.Message);
+            Assert.DoesNotContain("9000000007", console.ToString());
             var first = (ShopseIntegration.RequestResponse)IntegrationConvert.JsonToClass(typeof(ShopseIntegration.RequestResponse), pending.JsonDataTable);
             Assert.Equal("PENDING", first.status);
             Assert.Equal("Neha", first.consumer.consumerName);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Integration.Tests
@@ -31,10 +32,13 @@ namespace Integration.Tests
         [Fact]
         public void SignupLoginAndTheReturnCycle()
         {
+            string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServiceLog", "ExpressTDS" + DateTime.Now.ToString("yyyyMMdd") + ".log");
+            long logged = File.Exists(log) ? new FileInfo(log).Length : 0;
             var setup = SignUp();
             var login = ExpressTDSIntegration.Login(setup.mobile_no, setup.password);
             Assert.Equal(IntegrationReturnCode.Ok, login.ReturnCode);
             Assert.Equal(IntegrationReturnCode.Error, ExpressTDSIntegration.Login(setup.mobile_no, "wrong").ReturnCode);
+            Assert.DoesNotContain(setup.password, System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(log).Skip((int)logged).ToArray()));
             string token = login.JsonDataTable;
 
             string tan = "PNEA" + (DateTime.Now.Ticks % 100000).ToString("00000") + "B";

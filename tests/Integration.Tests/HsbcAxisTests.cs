@@ -33,14 +33,22 @@ namespace Integration.Tests
             string account = "0710" + DateTime.Now.Ticks % 100000000;
             string single = "R" + DateTime.Now.Ticks % 1000000;
 
-            var sent = HSBC.Transaction(Payment(account, Vendor(single, 125000.5)), setup);
+            var vendor = Vendor(single, 125000.5);
+            vendor.invoices[0].invoice_amount = 100000;
+            vendor.invoices.Add(new HSBC.RTGSInvoice { liability_document_no = "INV2-" + single, invoice_document_date = "2024-05-31", invoice_amount = 25000.5, net_amount = 25000.5 });
+            var sent = HSBC.Transaction(Payment(account, vendor), setup);
             Assert.True(sent.ReturnCode == IntegrationReturnCode.Ok, sent.Message);
             var reply = (HSBC.RequestResponse)IntegrationConvert.JsonToClass(typeof(HSBC.RequestResponse), sent.JsonDataTable);
             Assert.StartsWith("HSBC", reply.referenceId);
             Assert.Contains("\"transactionReference\":\"" + single + "\"", reply.response);
 
-            var bulk = HSBC.Transaction(Payment(account, Vendor(single + "A", 10), Vendor(single + "B", 20)), setup);
+            vendor = Vendor(single + "A", 10);
+            vendor.invoices.Add(new HSBC.RTGSInvoice { liability_document_no = "INV2-" + single, invoice_document_date = "2024-05-31", invoice_amount = 5, net_amount = 5 });
+            var bulk = HSBC.Transaction(Payment(account, vendor, Vendor(single + "B", 20)), setup);
             Assert.Equal(IntegrationReturnCode.Ok, bulk.ReturnCode);
+
+            vendor.invoices[0].invoice_document_date = "not a date";
+            Assert.Equal("Unable to prepare the payment file from the input", HSBC.Transaction(Payment(account, vendor), setup).Message);
             Assert.Contains(single + "B", ((HSBC.RequestResponse)IntegrationConvert.JsonToClass(typeof(HSBC.RequestResponse), bulk.JsonDataTable)).response);
 
             var status = HSBC.TransactionStatus(setup, new HSBC.RTGSStatusInput { reference_id = reply.referenceId, message_id = "M1", batch_id = "B1", transaction_id = single, transaction_date = "2024-06-01", bank_account_no = account, customer_ref_no = single });
@@ -107,6 +115,9 @@ namespace Integration.Tests
             balanceInput.TransferPaymentRequestBody.corpAccNum = "917020000000001";
             var balance = AxisPayment.GetBalance(balanceInput, setup);
             Assert.Equal("487499.50", (string)IntegrationConvert.JsonToDynamicObject(balance.JsonDataTable).data.Balance);
+
+            setup.client_secret = "wrong";
+            Assert.Equal(IntegrationReturnCode.Error, AxisPayment.GetBalance(balanceInput, setup).ReturnCode);
 
             setup.P12FilePath = "missing.p12";
             Assert.StartsWith("Error: File not exist ", AxisPayment.GetBalance(balanceInput, setup).Message);

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Xunit;
 
 namespace Integration.Tests
@@ -49,7 +51,7 @@ namespace Integration.Tests
         {
             StandIn.Post("lenders/hdb/clients/hdb-client", @"{""client_secret"":""hdb-secret""}");
             StandIn.Post("lenders/hdb/deals/HDB-DO-1", @"{""sDoNumber"":""HDB-DO-1"",""sCustomerName"":""Kiran"",""sNetLoanAmount"":18000,""sDOStatus"":""APPROVED""}");
-            return new HDBFinanceIntegration.IntegrationSetup { client_identifier = "hdb-client", client_secret = secret, institutaion_name = "HDBFS" };
+            return new HDBFinanceIntegration.IntegrationSetup { client_identifier = "hdb-client", client_secret = secret, institutaion_name = "HDBFS", is_production = true };
         }
 
         [Fact]
@@ -79,6 +81,15 @@ namespace Integration.Tests
             string held = StandIn.Get("lenders/held");
             Assert.Contains("\"sInvoiceNumber\":\"HI-9\"", held);
             Assert.Contains("\"sInvoiceDate\":\"2024-06-01\"", held);
+
+            var uat = Setup();
+            uat.is_production = false;
+            info.invoice_no = "HI-" + Guid.NewGuid().ToString("N");
+            Assert.Equal(IntegrationReturnCode.Ok, HDBFinanceIntegration.UploadInvoiceImage(uat, info).ReturnCode);
+            var hosts = new List<string>();
+            foreach (dynamic push in IntegrationConvert.JsonToDynamicObject(StandIn.Get("lenders/held")))
+                if ((string)push.data.oData?.sInvoiceNumber == info.invoice_no) hosts.Add((string)push.data.host);
+            Assert.Equal(new[] { "uat.lender.example" }, hosts);
         }
     }
 

@@ -26,6 +26,7 @@ namespace Integration.Tests
 
             var unpaid = VerifyPayment(setup, "B-100", created.linkId, true, 150.5);
             Assert.Equal(IntegrationReturnCode.Error, unpaid.ReturnCode);
+            Assert.StartsWith("Not Completed", unpaid.Message);
 
             StandIn.Post("paytm/links/" + created.linkId + "/paid", "{}");
             var paid = VerifyPayment(setup, "B-100", created.linkId, true, 150.5);
@@ -33,6 +34,9 @@ namespace Integration.Tests
             var verified = (VerifyPayment_response)IntegrationConvert.JsonToClass(typeof(VerifyPayment_response), paid.Message);
             Assert.False(string.IsNullOrEmpty(verified.txn_id));
             Assert.Equal(150.5, verified.amount);
+
+            setup.is_production = true;
+            Assert.Equal(IntegrationReturnCode.Ok, VerifyPayment(setup, "B-100", created.linkId, true, 150.5).ReturnCode);
         }
 
         [Fact]
@@ -81,9 +85,11 @@ namespace Integration.Tests
         {
             var setup = Setup();
             string id = "EDC-" + DateTime.Now.Ticks;
-            var sale = PayTM_EDC_Integration.SendSalesInfo(new PayTM_EDC_Integration.SalesRequestInfo { merchantTransactionId = id, merchantReferenceNo = "INV-9", transactionAmount = "12.50", transactionDateTime = "2024-01-01 10:00:00" }, setup);
+            var info = new PayTM_EDC_Integration.SalesRequestInfo { merchantTransactionId = id, merchantReferenceNo = "INV-9", transactionAmount = "12.50", transactionDateTime = "2024-01-01 10:00:00" };
+            var sale = PayTM_EDC_Integration.SendSalesInfo(info, setup);
 
             Assert.Equal(IntegrationReturnCode.Ok, sale.ReturnCode);
+            Assert.Equal("12.50", info.transactionAmount);
             var accepted = (PayTM_EDC_Integration.SalesResponseInfo)IntegrationConvert.JsonToClass(typeof(PayTM_EDC_Integration.SalesResponseInfo), sale.JsonDataTable);
             Assert.Equal("A", accepted.resultInfo.resultCode);
             Assert.Equal("TID01", accepted.paytmTid);

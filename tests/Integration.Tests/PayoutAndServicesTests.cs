@@ -20,7 +20,7 @@ namespace Integration.Tests
             var setup = Client(10000);
             Assert.Equal("10000.00", CashFree.GetBalance(setup).JsonDataTable);
 
-            var added = CashFree.AddBeneficiery(new CashFree.AddBeneficieryInfo { beneId = "BENE1", name = "Vendor", email = "v@example.com", phone = "9000000000", bankAccount = "026291800001191", ifsc = "YESB0000262", address1 = "Road 1" }, setup);
+            var added = CashFree.AddBeneficiery(new CashFree.AddBeneficieryInfo { beneId = "BENE1", name = "Zoë Café", email = "v@example.com", phone = "9000000000", bankAccount = "026291800001191", ifsc = "YESB0000262", address1 = "Road 1" }, setup);
             Assert.Equal(IntegrationReturnCode.Ok, added.ReturnCode);
             var found = CashFree.GetBeneficieryID("026291800001191", "YESB0000262", setup);
             Assert.Equal(IntegrationReturnCode.Ok, found.ReturnCode);
@@ -113,7 +113,10 @@ namespace Integration.Tests
             File.WriteAllText(file, "invoice text");
             string message = "Bill " + Guid.NewGuid().ToString("N");
 
-            WhatsAppIntegration.SendWhatsAppMessage(new WhatsAppIntegration.RequestInfo { url = "https://wa.example/api/send", user_name = "u", password = "p", phone_no = "9000000001,120363@g.us,9000000002", message = message, attachment_paths = new List<string> { file } });
+            StandIn.Post("whatsapp/senders/u", @"{""password"":""p""}");
+            var info = new WhatsAppIntegration.RequestInfo { url = "https://wa.example/api/send", user_name = "u", password = "p", phone_no = "9000000001,120363@g.us,9000000002", message = message, attachment_paths = new List<string> { file } };
+
+            Assert.Equal(IntegrationReturnCode.Ok, WhatsAppIntegration.SendWhatsAppMessage(info).ReturnCode);
 
             dynamic all = IntegrationConvert.JsonToDynamicObject(StandIn.Get("whatsapp/messages"));
             var mine = new List<dynamic>();
@@ -122,6 +125,9 @@ namespace Integration.Tests
             Assert.Equal("9000000001,9000000002", (string)mine[0].receiverMobileNo);
             Assert.Equal("120363@g.us", (string)mine[1].recipientIds);
             Assert.Equal("invoice text", (string)mine[1].files[0].content);
+
+            info.password = "wrong";
+            Assert.Equal(IntegrationReturnCode.Error, WhatsAppIntegration.SendWhatsAppMessage(info).ReturnCode);
         }
 
         [Fact]
@@ -153,6 +159,8 @@ namespace Integration.Tests
 
             Assert.Equal(IntegrationReturnCode.Ok, ret.ReturnCode);
             Assert.Equal("Message sent to 919000000006 for campaign bills", (string)IntegrationConvert.JsonToDynamicObject(ret.JsonDataTable).message);
+
+            Assert.Equal(IntegrationReturnCode.Error, WhatsAppIntegration.MyOperator(new WhatsAppIntegration.MyOperatorInfo { campaignName = "bills", userName = "Shop", source = "erp" }).ReturnCode);
         }
     }
 }

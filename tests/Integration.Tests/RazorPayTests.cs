@@ -69,6 +69,8 @@ namespace Integration.Tests
             var missing = GetIFSCDetail("ZZZZ0000000");
             Assert.Equal(IntegrationReturnCode.Error, missing.ReturnCode);
             Assert.Equal("Not Found", missing.Message);
+
+            Assert.Equal("Blank Response from GetIFSCDetail", GetIFSCDetail("").Message);
         }
 
         [Fact]
