@@ -401,7 +401,8 @@ namespace Integration
             {
                 // Shopify gives at most 250 orders a page and names the next page in the Link
                 // header, so the orders of the pages that follow are added to the first page's list.
-                string content = response.Content;
+                // A single page is returned as it came.
+                JObject all = null;
                 for (IRestResponse page = response; ;)
                 {
                     Match next = Regex.Match(IntegrationConvert.ToString(page.Headers.FirstOrDefault(h => string.Equals(h.Name, "Link", StringComparison.OrdinalIgnoreCase))?.Value), "<([^>]+)>;\\s*rel=\"next\"");
@@ -409,11 +410,10 @@ namespace Integration
                     page = restClient.Execute(new RestRequest(new Uri(next.Groups[1].Value).PathAndQuery, Method.GET));
                     if (page.StatusCode != HttpStatusCode.OK || string.IsNullOrWhiteSpace(page.Content))
                         return new IntegrationRetObject(IntegrationReturnCode.Error, "Response StatusCode is not OK :: " + page.Content);
-                    JObject all = JObject.Parse(content);
+                    if (all == null) all = JObject.Parse(response.Content);
                     ((JArray)all["orders"]).Merge(JObject.Parse(page.Content)["orders"]);
-                    content = all.ToString(Formatting.None);
                 }
-                return new IntegrationRetObject(IntegrationReturnCode.Ok, content);
+                return new IntegrationRetObject(IntegrationReturnCode.Ok, all == null ? response.Content : all.ToString(Formatting.None));
             }
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for Shopify shops: the OAuth authorize page and access-token exchange, and the orders
-// list (at most 250 a page, the next page named in the Link header), for each shop a test sets up (host "<shop>" and "<shop>.myshopify.com").
+// list (at most 250 a page, the next page named in the Link header), for each shop a test sets up
+// (host "<shop>" and "<shop>.myshopify.com").
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 

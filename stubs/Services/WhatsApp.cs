@@ -1,6 +1,6 @@
 // Stand-in for the WhatsApp services: a message sender at an address of the caller's (host
-// wa.example) that records each form post of a sender a test sets up, the reseller API of app.messageautosender.com, and the
-// campaign API of backend.api-wa.co.
+// wa.example) that records each form post of a sender a test sets up, the reseller API of
+// app.messageautosender.com, and the campaign API of backend.api-wa.co.
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 
